@@ -1,0 +1,20 @@
+using DungeonGuide.Domain;
+
+namespace DungeonGuide
+{
+    internal static class PluginInfo
+    {
+        public const string Guid = "zip.dungeonguide";
+        public const string Name = "Valheim Dungeon Guide";
+        public const string Version = "0.1.2.681";
+        public const string DisplayVersion = Version + "-dev.1+6c1a03dc8674c116f621c709a674400ec00a44c7";
+    }
+    internal static class PluginBuild
+    {
+        /// <summary>
+        /// This literal duplicates PluginInfo.Version; keep the two equal.
+        /// </summary>
+        internal const string Version = "0.1.2.681";
+        internal const string DisplayVersion = PluginInfo.DisplayVersion;
+    }
+}
