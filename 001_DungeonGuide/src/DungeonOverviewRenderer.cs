@@ -9,7 +9,7 @@ namespace DungeonGuide;
 /// </summary>
 internal sealed class DungeonOverviewRenderer : IDisposable
 {
-    private readonly FrameWorkBudget _budget = new(8192);
+    private readonly FrameWorkBudget _budget = new(8192, 1);
     private readonly Dictionary<int, OverviewThumbnailRenderer> _thumbnails = new();
     private DungeonSession _session;
     private NavGraph _graph;

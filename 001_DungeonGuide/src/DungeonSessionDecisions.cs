@@ -1,4 +1,3 @@
-using DungeonGuide.Domain;
 
 namespace DungeonGuide
 {

@@ -163,7 +163,7 @@ internal sealed class FloorSurfaceRenderer : IDisposable
     {
         foreach (var step in _fog.Update(tile, exploration))
             yield return step;
-        var region = new FogTileRegion(_raster.Size, tile, 32);
+        var region = new FogTileRegion(_raster.Size, tile, 32, 0);
         PrepareTileBuffers(region.Width * region.Height);
         foreach (var step in PaintTile(region, visits))
             yield return step;

@@ -22,8 +22,9 @@ namespace DungeonGuide
         /// CPU copy of the texture, rows from the bottom: index = y * Size + x.
         /// </summary>
         private readonly Color32[] _pixels = new Color32[Size * Size];
-        private readonly PlayerMarkerRenderer _player = new PlayerMarkerRenderer();
-        private readonly StairMarkerRenderer _stairs = new StairMarkerRenderer();
+        private readonly PlayerMarkerRenderer _player;
+        private readonly StairMarkerRenderer _stairs;
+        public MapMarkerRenderer() { _player = new PlayerMarkerRenderer(Set); _stairs = new StairMarkerRenderer(StrokePixel); }
 
         private Vector3 _center;
         private FloorFogMask _fog;

@@ -27,7 +27,7 @@ namespace DungeonGuide
         private readonly List<int> _wanted = new List<int>();
         private readonly FloorPrefetchScheduler _prefetch = new FloorPrefetchScheduler();
         private readonly MapMarkerRenderer _markers = new MapMarkerRenderer();
-        private readonly FrameWorkBudget _budget = new FrameWorkBudget(8192);
+        private readonly FrameWorkBudget _budget = new FrameWorkBudget(8192, 1);
         private int _physicalFloor = -1;
         private int _selectedFloor = -1;
         private int _requestedFloor = -1;

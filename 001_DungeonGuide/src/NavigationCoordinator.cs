@@ -164,7 +164,7 @@ internal sealed class NavigationCoordinator
         Route = _grapple.Route;
         // For Explore, no reachable unexplored node means exploration is finished rather than
         // blocked.
-        if (Route.Count == 0) Status = Goal == NavigationGoal.Explore ? NavigationStatus.Complete : NavigationStatus.NoRoute;
+        if (Route.Count == 0) Status = Goal == NavigationGoal.Explore ? NavigationStatus.ExplorationExhausted : NavigationStatus.NoRoute;
     }
 
     public bool SearchingGrapple => _grapple.Pending;

@@ -1,4 +1,3 @@
-using DungeonGuide.Domain;
 using UnityEngine;
 
 namespace DungeonGuide
