@@ -28,7 +28,7 @@ namespace DungeonGuide
                 // any surface has been published.
                 if (_reveal || !_hasKnown || Selected.Raster == null) return new Rect(0f, 0f, 1f, 1f);
                 var crop = _knownFrame.Crop(Selected.Raster);
-                return new Rect(crop.x, crop.y, crop.size, crop.size);
+                return new Rect(crop.X, crop.Y, crop.Scale, crop.Scale);
             }
         }
 

@@ -161,7 +161,7 @@ internal sealed class RoomVisitRecorder
     {
       yield return 0;
       // Changes for nodes missing from the index are consumed without revealing anything.
-      if (_nodes.TryGetValue(session.Exploration.Changes[_cursor++].key,
+      if (_nodes.TryGetValue(session.Exploration.Changes[_cursor++].Key,
                              out var node))
         session.OverviewExploration.Reveal(node);
     }
