@@ -17,5 +17,5 @@ public partial class Character : MonoBehaviour
 
     /// <summary>On the ground while solid geometry lies within 0.2 below the feet.</summary>
     public bool IsOnGround() =>
-        Physics.Raycast(transform.position + Vector3.up * 0.1f, Vector3.down, out _, 0.3f, ~0, QueryTriggerInteraction.Ignore);
+        Physics.Raycast(transform.position + Vector3.up * 0.1f, Vector3.down, 0.3f, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore);
 }

@@ -40,6 +40,12 @@ public partial class Minimap : MonoBehaviour
 
     private void OnDestroy() { if (instance == this) instance = null; }
 
+    /// <summary>The map key (M) opens and closes the large map.</summary>
+    private void Update()
+    {
+        if (Input.GetKeyDown(KeyCode.M)) SetMapMode(m_mode == MapMode.Large ? MapMode.Small : MapMode.Large);
+    }
+
     private static RectTransform Panel(string name, Transform parent, Vector2 min, Vector2 max)
     {
         var rect = (RectTransform)new GameObject(name, typeof(RectTransform)).transform;
