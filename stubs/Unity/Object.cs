@@ -13,10 +13,14 @@ namespace UnityEngine
     {
         internal static readonly List<Object> Live = new List<Object>();
         internal static readonly List<(Object obj, float due)> PendingDestroy = new List<(Object, float)>();
+        static int _nextId;
         internal bool destroyed;
         string _name = "";
+        readonly int _id = System.Threading.Interlocked.Increment(ref _nextId);
 
-        protected Object() { Live.Add(this); }
+        protected Object() { lock (Live) Live.Add(this); }
+
+        public int GetInstanceID() => _id;
 
         public virtual string name { get => _name; set => _name = value ?? ""; }
 
@@ -42,13 +46,15 @@ namespace UnityEngine
             if (!obj) return;
             obj.OnDestroyObject();
             obj.destroyed = true;
-            Live.Remove(obj);
+            lock (Live) Live.Remove(obj);
         }
 
         internal virtual void OnDestroyObject() { }
 
+        internal static List<T> LiveOf<T>() { lock (Live) return Live.OfType<T>().ToList(); }
+
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object =>
-            Live.OfType<T>().Where(o => o && (o is not Component c || c.gameObject.activeInHierarchy)
+            LiveOf<T>().Where(o => o && (o is not Component c || c.gameObject.activeInHierarchy)
                 && (o is not GameObject g || g.activeInHierarchy)).ToArray();
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault();
@@ -128,7 +134,7 @@ namespace UnityEngine
             foreach (var c in components.ToList()) if (c is not Transform) DestroyImmediate(c);
             transform.SetParent(null, false);
             transform.destroyed = true;
-            Live.Remove(transform);
+            lock (Live) Live.Remove(transform);
         }
     }
 
@@ -320,6 +326,7 @@ namespace UnityEngine
         readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         readonly MonoBehaviour _owner;
         float _resumeAt;
+        int _steppedFrame = -1;
         Coroutine _waitFor;
         internal bool done;
 
@@ -327,7 +334,8 @@ namespace UnityEngine
 
         internal void Step()
         {
-            if (done || Time.time < _resumeAt || (_waitFor != null && !_waitFor.done)) return;
+            if (done || _steppedFrame == Time.frameCount || Time.time < _resumeAt || (_waitFor != null && !_waitFor.done)) return;
+            _steppedFrame = Time.frameCount;
             _waitFor = null;
             while (_stack.Count > 0)
             {
