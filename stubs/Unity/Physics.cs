@@ -53,6 +53,8 @@ namespace UnityEngine
         protected Collider() { lock (All) All.Add(this); }
         public abstract Bounds bounds { get; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>(true);
+        // Queries treat a collider as its world bounds, so the closest point is taken on them.
+        public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
         internal override void OnDestroyObject() { lock (All) All.Remove(this); base.OnDestroyObject(); }
     }
 

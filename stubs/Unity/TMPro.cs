@@ -1,4 +1,4 @@
-// Stand-in for TextMesh Pro (not the real engine): text components that hold what is set and measure text plainly (0.5 × size a character, 1.2 × size a line).
+// Stand-in for TextMesh Pro (not the real engine): text components that hold what is set and measure text plainly (0.5 × size a character, 1.2 × size a line plus line spacing).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -21,7 +21,7 @@ namespace TMPro
         public string text = "";
         public TMP_FontAsset font;
         public Material fontSharedMaterial;
-        public float fontSize = 36f, fontSizeMin = 18f, fontSizeMax = 72f;
+        public float fontSize = 36f, fontSizeMin = 18f, fontSizeMax = 72f, lineSpacing;
         public bool enableAutoSizing, richText = true;
         public TextWrappingModes textWrappingMode = TextWrappingModes.Normal;
         public TextOverflowModes overflowMode;
@@ -33,7 +33,7 @@ namespace TMPro
             set => textWrappingMode = value ? TextWrappingModes.Normal : TextWrappingModes.NoWrap;
         }
 
-        // Lines wrap at word breaks when wrapping is on and a width is given.
+        // Lines wrap at word breaks when wrapping is on and a width is given; lineSpacing adds hundredths of the size between lines.
         public Vector2 GetPreferredValues(string text, float width, float height)
         {
             float charWidth = 0.5f * fontSize;
@@ -52,7 +52,7 @@ namespace TMPro
             }
             int longest = 0;
             foreach (var l in lines) longest = Math.Max(longest, l);
-            return new Vector2(longest * charWidth, lines.Count * 1.2f * fontSize);
+            return new Vector2(longest * charWidth, lines.Count * 1.2f * fontSize + (lines.Count - 1) * lineSpacing * 0.01f * fontSize);
         }
 
         public Vector2 GetPreferredValues(string text) => GetPreferredValues(text, 0f, 0f);
