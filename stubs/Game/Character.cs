@@ -10,7 +10,6 @@ public partial class Character : MonoBehaviour
     public bool m_teleporting;
 
     public static bool InInterior(Vector3 position) => position.y > m_interiorHeight;
-    public bool InInterior() => InInterior(transform.position);
     public bool IsDead() => m_health <= 0f;
     public bool IsTeleporting() => m_teleporting;
     public Vector3 GetEyePoint() => transform.position + Vector3.up * m_eyeHeight;

@@ -12,5 +12,4 @@ public partial class ZoneSystem : MonoBehaviour
 
     public bool GetGlobalKey(GlobalKeys key) => m_globalKeys.Contains(key);
     public void SetGlobalKey(GlobalKeys key) => m_globalKeys.Add(key);
-    public void RemoveGlobalKey(GlobalKeys key) => m_globalKeys.Remove(key);
 }
