@@ -17,15 +17,19 @@ namespace UnityEngine
         public static void Wheel(float delta) => Input.mouseScrollDelta = new Vector2(0f, delta);
         public static void SetScreen(int width, int height) { Screen.width = width; Screen.height = height; }
 
+        // Where a RectTransform lies on the screen, in pixels from the bottom left (as Input.mousePosition).
+        public static Rect ScreenRect(RectTransform rect) => rect.ScreenRect();
+
         // What OnGUI drew in the last frame.
         public static IReadOnlyList<GuiDrawn> Gui => GUI.Drawn;
 
         static List<MonoBehaviour> Running() =>
             Object.LiveOf<MonoBehaviour>().Where(m => m && m.awake && m.isActiveAndEnabled).ToList();
 
+        // Behaviours added during the frame wait for their Start next frame before they get messages.
         static void Each(string message)
         {
-            foreach (var m in Running()) if (m && m.isActiveAndEnabled) m.Send(message);
+            foreach (var m in Running()) if (m.started && m && m.isActiveAndEnabled) m.Send(message);
         }
 
         // One frame: time advances, then Start (first time), Update, coroutine steps, LateUpdate, OnGUI, end-of-frame destruction.
