@@ -181,11 +181,15 @@ namespace UnityEngine
 
     public partial class Transform : Component, IEnumerable
     {
+        // Bumped on every change of any transform, so colliders can keep their world bounds until something moves.
+        internal static int Version;
         internal readonly List<Transform> children = new List<Transform>();
         Transform _parent;
-        public Vector3 localPosition;
-        public Quaternion localRotation = Quaternion.identity;
-        public Vector3 localScale = Vector3.one;
+        Vector3 _localPosition, _localScale = Vector3.one;
+        Quaternion _localRotation = Quaternion.identity;
+        public Vector3 localPosition { get => _localPosition; set { _localPosition = value; Version++; } }
+        public Quaternion localRotation { get => _localRotation; set { _localRotation = value; Version++; } }
+        public Vector3 localScale { get => _localScale; set { _localScale = value; Version++; } }
 
         public Transform parent { get => _parent; set => SetParent(value, true); }
         public int childCount => children.Count;
@@ -203,6 +207,7 @@ namespace UnityEngine
             _parent?.children.Remove(this);
             _parent = p;
             p?.children.Add(this);
+            Version++;
             if (worldPositionStays) { position = pos; rotation = rot; }
             if (wasActive != gameObject.activeInHierarchy) HierarchyActiveChanged(!wasActive);
         }

@@ -52,6 +52,13 @@ namespace UnityEngine
         public bool isTrigger;
         protected Collider() { lock (All) All.Add(this); }
         public abstract Bounds bounds { get; }
+        int _boundsVersion = -1;
+        Bounds _worldBounds;
+        internal Bounds CachedBounds()
+        {
+            if (_boundsVersion != Transform.Version) { _worldBounds = bounds; _boundsVersion = Transform.Version; }
+            return _worldBounds;
+        }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>(true);
         // Queries treat a collider as its world bounds, so the closest point is taken on them.
         public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
@@ -60,7 +67,9 @@ namespace UnityEngine
 
     public partial class BoxCollider : Collider
     {
-        public Vector3 center, size = Vector3.one;
+        Vector3 _center, _size = Vector3.one;
+        public Vector3 center { get => _center; set { _center = value; Transform.Version++; } }
+        public Vector3 size { get => _size; set { _size = value; Transform.Version++; } }
 
         // The world-space box around the (possibly rotated and scaled) local box.
         public override Bounds bounds
@@ -81,14 +90,17 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~(1 << 2);
         public static bool queriesHitTriggers = true;
 
+        [ThreadStatic] static List<(Collider, Bounds)> _candidates;
+
         static List<(Collider c, Bounds b)> Candidates(int mask, QueryTriggerInteraction q)
         {
-            var list = new List<(Collider, Bounds)>();
+            var list = _candidates ??= new List<(Collider, Bounds)>();
+            list.Clear();
             bool triggers = q == QueryTriggerInteraction.Collide || q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers;
             lock (Collider.All)
                 foreach (var c in Collider.All)
                     if (c && c.enabled && (triggers || !c.isTrigger) && (mask & (1 << c.gameObject.layer)) != 0 && c.gameObject.activeInHierarchy)
-                        list.Add((c, c.bounds));
+                        list.Add((c, c.CachedBounds()));
             return list;
         }
 
