@@ -53,7 +53,6 @@ namespace BepInEx.Configuration
     public sealed partial class ConfigEntry<T> : ConfigEntryBase
     {
         T _value;
-        public event EventHandler SettingChanged;
 
         internal ConfigEntry(ConfigFile file, string section, string key, T defaultValue, ConfigDescription description)
             : base(file, section, key, defaultValue, description) { _value = Clamp(defaultValue); }
@@ -71,7 +70,6 @@ namespace BepInEx.Configuration
                 if (EqualityComparer<T>.Default.Equals(value, _value)) return;
                 _value = value;
                 if (ConfigFile.SaveOnConfigSet) ConfigFile.Save();
-                SettingChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -187,8 +185,6 @@ namespace BepInEx.Configuration
         bool ModifiersHeld => Modifiers.All(Input.GetKey);
         // True when the main key went down this frame and every modifier is held.
         public bool IsDown() => MainKey != KeyCode.None && Input.GetKeyDown(MainKey) && ModifiersHeld;
-        public bool IsPressed() => MainKey != KeyCode.None && Input.GetKey(MainKey) && ModifiersHeld;
-        public bool IsUp() => MainKey != KeyCode.None && Input.GetKeyUp(MainKey) && ModifiersHeld;
 
         public string Serialize() => MainKey == KeyCode.None ? "" : string.Join(" + ", new[] { MainKey }.Concat(Modifiers));
         public override string ToString() => Serialize();

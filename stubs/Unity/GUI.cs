@@ -4,12 +4,10 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 
     public partial class GUIStyleState
     {
         public Color textColor = Color.white;
-        public Texture2D background;
     }
 
     public partial class GUIStyle
@@ -18,12 +16,11 @@ namespace UnityEngine
         public int fontSize;
         public bool wordWrap, richText = true;
         public TextAnchor alignment;
-        public FontStyle fontStyle;
         public GUIStyle() { }
         public GUIStyle(GUIStyle other)
         {
-            normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
-            fontSize = other.fontSize; wordWrap = other.wordWrap; richText = other.richText; alignment = other.alignment; fontStyle = other.fontStyle;
+            normal = new GUIStyleState { textColor = other.normal.textColor };
+            fontSize = other.fontSize; wordWrap = other.wordWrap; richText = other.richText; alignment = other.alignment;
         }
     }
 
@@ -53,10 +50,8 @@ namespace UnityEngine
     {
         internal static readonly List<GuiDrawn> Drawn = new List<GuiDrawn>();
         public static GUISkin skin { get; set; } = new GUISkin();
-        public static Color color = Color.white, contentColor = Color.white, backgroundColor = Color.white;
 
-        static Color Tint(Color c) => new Color(c.r * color.r * contentColor.r, c.g * color.g * contentColor.g, c.b * color.b * contentColor.b, c.a * color.a * contentColor.a);
-        static void Record(string kind, Rect rect, string text, GUIStyle style) => Drawn.Add(new GuiDrawn(kind, rect, text ?? "", Tint(style.normal.textColor)));
+        static void Record(string kind, Rect rect, string text, GUIStyle style) => Drawn.Add(new GuiDrawn(kind, rect, text ?? "", style.normal.textColor));
 
         public static void Box(Rect position, string text) => Record("Box", position, text, skin.box);
         public static void Box(Rect position, GUIContent content) => Record("Box", position, content?.text, skin.box);

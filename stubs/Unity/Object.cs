@@ -56,8 +56,6 @@ namespace UnityEngine
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object =>
             LiveOf<T>().Where(o => o && (o is not Component c || c.gameObject.activeInHierarchy)
                 && (o is not GameObject g || g.activeInHierarchy)).ToArray();
-
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault();
     }
 
     public sealed partial class GameObject : Object
@@ -65,7 +63,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         bool _active = true;
         public int layer;
-        public string tag = "Untagged";
         public Transform transform { get; private set; }
 
         public GameObject() : this("New Game Object") { }
@@ -102,8 +99,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
         public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
-        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-        public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
@@ -143,14 +138,11 @@ namespace UnityEngine
         public GameObject gameObject { get; private set; }
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 
         internal void Attach(GameObject owner) { gameObject = owner; owner.components.Add(this); }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
@@ -195,7 +187,6 @@ namespace UnityEngine
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
-        public Transform root => _parent == null ? this : _parent.root;
 
         public void SetParent(Transform p) => SetParent(p, true);
 
@@ -220,7 +211,6 @@ namespace UnityEngine
             _parent.children.Insert(Mathf.Clamp(index, 0, _parent.children.Count), this);
         }
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         public Vector3 position
         {
@@ -233,7 +223,6 @@ namespace UnityEngine
             set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
@@ -249,10 +238,6 @@ namespace UnityEngine
             var v = Quaternion.Inverse(localRotation) * ((_parent == null ? p : _parent.InverseTransformPoint(p)) - localPosition);
             return new Vector3(v.x / localScale.x, v.y / localScale.y, v.z / localScale.z);
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-
-        public Transform Find(string n) => children.FirstOrDefault(c => c.name == n);
 
         // Wakes or enables/disables the MonoBehaviours below when this subtree becomes active or inactive.
         internal void HierarchyActiveChanged(bool nowActive)
@@ -312,7 +297,6 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(Coroutine routine) { if (routine != null) { routine.done = true; coroutines.Remove(routine); } }
-        public void StopAllCoroutines() { foreach (var c in coroutines) c.done = true; coroutines.Clear(); }
     }
 
     public partial class YieldInstruction { }

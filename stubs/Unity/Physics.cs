@@ -88,7 +88,6 @@ namespace UnityEngine
     public static partial class Physics
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public static bool queriesHitTriggers = true;
 
         [ThreadStatic] static List<(Collider, Bounds)> _candidates;
 
@@ -96,7 +95,7 @@ namespace UnityEngine
         {
             var list = _candidates ??= new List<(Collider, Bounds)>();
             list.Clear();
-            bool triggers = q == QueryTriggerInteraction.Collide || q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers;
+            bool triggers = q == QueryTriggerInteraction.Collide || q == QueryTriggerInteraction.UseGlobal;
             lock (Collider.All)
                 foreach (var c in Collider.All)
                     if (c && c.enabled && (triggers || !c.isTrigger) && (mask & (1 << c.gameObject.layer)) != 0 && c.gameObject.activeInHierarchy)

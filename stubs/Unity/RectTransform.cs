@@ -30,12 +30,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetSizeWithCurrentAnchors(int axis, float size)
-        {
-            var s = Vector2.Scale(ParentRect.size, anchorMax - anchorMin);
-            if (axis == 0) sizeDelta.x = size - s.x; else sizeDelta.y = size - s.y;
-        }
-
         // The pivot's point on the screen and the scale from this rect's units to screen pixels.
         internal void ScreenFrame(out Vector2 pivotPoint, out Vector2 scale)
         {

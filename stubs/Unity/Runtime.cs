@@ -1,4 +1,4 @@
-// Stand-in for Unity's Time, Screen, Debug and Application (not the real engine): clocks advanced by the host, console logging.
+// Stand-in for Unity's Time, Screen and Debug (not the real engine): clocks advanced by the host, console logging.
 using System;
 
 namespace UnityEngine

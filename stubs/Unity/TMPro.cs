@@ -54,10 +54,6 @@ namespace TMPro
             foreach (var l in lines) longest = Math.Max(longest, l);
             return new Vector2(longest * charWidth, lines.Count * 1.2f * fontSize + (lines.Count - 1) * lineSpacing * 0.01f * fontSize);
         }
-
-        public Vector2 GetPreferredValues(string text) => GetPreferredValues(text, 0f, 0f);
-        public float preferredWidth => GetPreferredValues(text).x;
-        public float preferredHeight => GetPreferredValues(text, rectTransform ? rectTransform.rect.width : 0f, 0f).y;
     }
 
     public partial class TextMeshProUGUI : TMP_Text { }

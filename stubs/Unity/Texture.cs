@@ -20,27 +20,16 @@ namespace UnityEngine
     public sealed partial class Texture2D : Texture
     {
         Color32[] _pixels;
-        public TextureFormat format { get; private set; }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            format = textureFormat;
-            Reinitialize(width, height);
-        }
-
-        public bool Reinitialize(int width, int height)
-        {
             this.width = width; this.height = height;
             _pixels = new Color32[width * height];
-            return true;
         }
 
         public Color32[] GetPixels32() => (Color32[])_pixels.Clone();
-        public Color32 GetPixel32(int x, int y) => _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-        public Color GetPixel(int x, int y) => GetPixel32(x, y);
-        public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = color; }
         public void SetPixels32(Color32[] colors) => SetPixels32(0, 0, width, height, colors);
 
         public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
@@ -102,12 +91,5 @@ namespace UnityEngine
 
     public sealed partial class Sprite : Object { }
 
-    public partial class Shader : Object { }
-
-    public partial class Material : Object
-    {
-        public Shader shader;
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source.shader; name = source.name; }
-    }
+    public partial class Material : Object { }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> _listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction call) => _listeners.Remove(call);
         public void RemoveAllListeners() => _listeners.Clear();
         public void Invoke() { foreach (var l in _listeners.ToArray()) l(); }
     }
@@ -21,7 +20,7 @@ namespace UnityEngine
     public sealed partial class CanvasGroup : Behaviour
     {
         public float alpha = 1f;
-        public bool interactable = true, blocksRaycasts = true, ignoreParentGroups;
+        public bool interactable = true, blocksRaycasts = true;
     }
 }
 
@@ -42,17 +41,13 @@ namespace UnityEngine.UI
         public RectTransform rectTransform => transform as RectTransform;
     }
 
-    public abstract partial class MaskableGraphic : Graphic
-    {
-        public bool maskable = true;
-    }
+    public abstract partial class MaskableGraphic : Graphic { }
 
     public partial class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
         public Sprite sprite;
         public Type type;
-        public bool preserveAspect;
     }
 
     public partial class RawImage : MaskableGraphic
@@ -92,7 +87,6 @@ namespace UnityEngine.UI
         public SpriteState spriteState;
         public Navigation navigation = new Navigation { mode = Navigation.Mode.Automatic };
         public Graphic targetGraphic;
-        public bool IsInteractable() => interactable;
     }
 
     public partial class Button : Selectable
@@ -106,7 +100,6 @@ namespace UnityEngine.UI
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         public RectTransform handleRect;
         public Direction direction;
-        public float value, size = 0.2f;
     }
 
     public partial class ScrollRect : UIBehaviour
@@ -117,8 +110,8 @@ namespace UnityEngine.UI
         public bool horizontal = true, vertical = true;
         public MovementType movementType = MovementType.Elastic;
         public float scrollSensitivity = 1f;
-        public Scrollbar verticalScrollbar, horizontalScrollbar;
-        public ScrollbarVisibility verticalScrollbarVisibility, horizontalScrollbarVisibility;
+        public Scrollbar verticalScrollbar;
+        public ScrollbarVisibility verticalScrollbarVisibility;
         public Vector2 velocity;
 
         public void StopMovement() => velocity = Vector2.zero;
@@ -133,10 +126,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public abstract partial class LayoutGroup : UIBehaviour
-    {
-        public TextAnchor childAlignment;
-    }
+    public abstract partial class LayoutGroup : UIBehaviour { }
 
     public partial class GridLayoutGroup : LayoutGroup
     {
@@ -149,7 +139,7 @@ namespace UnityEngine.UI
     public partial class ContentSizeFitter : UIBehaviour
     {
         public enum FitMode { Unconstrained, MinSize, PreferredSize }
-        public FitMode horizontalFit, verticalFit;
+        public FitMode verticalFit;
     }
 
     public partial class RectMask2D : UIBehaviour { }
