@@ -28,10 +28,11 @@ namespace DungeonGuide
         {
             var style = new GameUiStyle();
             // The large map's own panel and buttons come first; any live ones in the scene stand
-            // in when the map has none. Images without a sprite (the guide's own layers) are no
-            // panel look.
+            // in when the map has none. A panel is an image with a sprite that is no button face,
+            // sliced ones first.
             GameObject map = Minimap.instance ? new NativeMapBindings(Minimap.instance).LargeRoot : null;
-            Image panel = Live<Image>(map).FirstOrDefault(image => image.sprite && !image.GetComponent<Button>());
+            Image panel = Live<Image>(map).Where(image => image.sprite && !image.GetComponent<Button>())
+                .OrderBy(image => image.type != Image.Type.Sliced).FirstOrDefault();
             Button button = Live<Button>(map).FirstOrDefault();
             Image face = button ? button.GetComponent<Image>() : null;
             TMP_Text text = Live<TMP_Text>(button ? button.gameObject : map).FirstOrDefault();

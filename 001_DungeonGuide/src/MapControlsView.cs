@@ -43,7 +43,7 @@ namespace DungeonGuide
             Root.anchorMin = new Vector2(0f, 1f);
             Root.anchorMax = Vector2.one;
             Root.pivot = new Vector2(0.5f, 1f);
-            Root.anchoredPosition = Vector2.zero;
+            Root.sizeDelta = Vector2.zero;
             NativeUi.Panel(Root, style, true);
             _title = NativeUi.Label(Root, style, "", Vector2.zero, Vector2.zero, 19);
             _title.alignment = TextAlignmentOptions.Left;
