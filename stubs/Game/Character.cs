@@ -10,12 +10,11 @@ public partial class Character : MonoBehaviour
     public bool m_teleporting;
 
     public static bool InInterior(Vector3 position) => position.y > m_interiorHeight;
-    public bool InInterior() => InInterior(transform.position);
     public bool IsDead() => m_health <= 0f;
     public bool IsTeleporting() => m_teleporting;
     public Vector3 GetEyePoint() => transform.position + Vector3.up * m_eyeHeight;
 
     /// <summary>On the ground while solid geometry lies within 0.2 below the feet.</summary>
     public bool IsOnGround() =>
-        Physics.Raycast(transform.position + Vector3.up * 0.1f, Vector3.down, out _, 0.3f, ~0, QueryTriggerInteraction.Ignore);
+        Physics.Raycast(transform.position + Vector3.up * 0.1f, Vector3.down, 0.3f, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore);
 }
