@@ -86,6 +86,8 @@ internal sealed class RestoredPassageValidation
 
   private IEnumerable<object> Verify()
   {
+    // A destroyed obstacle leaves at the end of its frame, so the checks start a frame later.
+    yield return null;
     foreach (var _ in _scan.SpecialPassages.Build(_scan.Graph))
       foreach (var __ in Reserve())
         yield return __;
