@@ -9,14 +9,12 @@ public partial class Door : MonoBehaviour
 
     private ZNetView View => GetComponent<ZNetView>();
 
-    /// <summary>Stores the state and swings the leaf: its solid colliders are off while the door is open.</summary>
+    /// <summary>Stores the state; the leaf swings after it (Door.jobs10.cs).</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SetState(int state)
     {
         var view = View;
         if (view && view.IsValid()) view.GetZDO().Set(ZDOVars.s_state, state);
-        foreach (var collider in GetComponentsInChildren<Collider>(true))
-            if (!collider.isTrigger) collider.enabled = state == 0;
     }
 
     /// <summary>Whether the player carries the key (the stand-in shows no message).</summary>
