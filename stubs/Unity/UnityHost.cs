@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public static class UnityHost
+    public static partial class UnityHost
     {
         public const float FrameSeconds = 1f / 60f;
 
