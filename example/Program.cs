@@ -54,14 +54,21 @@ namespace DungeonGuide.Example
             // The game: a loaded world, its zones, and its GUI canvas with the map, notices, text dialog, inventory and chat.
             new GameObject("_ZNet").AddComponent<ZNet>().m_worldUID = 1;
             new GameObject("_ZoneSystem").AddComponent<ZoneSystem>();
-            var gui = new GameObject("GUI");
-            gui.AddComponent<Canvas>();
+            var gui = Screenful("GUI", null);
+            gui.gameObject.AddComponent<Canvas>();
             foreach (var type in new[] { typeof(Minimap), typeof(MessageHud), typeof(TextInput), typeof(InventoryGui), typeof(Chat) })
-            {
-                var part = new GameObject(type.Name);
-                part.transform.SetParent(gui.transform, false);
-                part.AddComponent(type);
-            }
+                Screenful(type.Name, gui).gameObject.AddComponent(type);
+        }
+
+        // A UI rect that fills its parent (the screen at the root).
+        private static RectTransform Screenful(string name, Transform parent)
+        {
+            var rect = (RectTransform)new GameObject(name, typeof(RectTransform)).transform;
+            rect.SetParent(parent, false);
+            rect.anchorMin = Vector2.zero;
+            rect.anchorMax = Vector2.one;
+            rect.sizeDelta = Vector2.zero;
+            return rect;
         }
 
         public void Play(TextReader script)
@@ -419,7 +426,9 @@ namespace DungeonGuide.Example
             var heights = string.Join(", ", session?.Floors.Select(f => f.ToString("0.0", CultureInfo.InvariantCulture)) ?? new string[0]);
             Console.WriteLine(session == null ? "session: none" : $"session: {session.Area.Label} ({session.Area.Id}"
                 + $"{(session.Area.IsManual ? ", manual" : "")}{(session.ReadOnly ? ", read-only" : "")}), floors {session.Floors.Count} [{heights}], "
-                + $"nodes {session.Scan?.Graph.Nodes.Count ?? 0}{(session.Scanning ? ", scanning" : "")}");
+                + $"nodes {session.Scan?.Graph.Nodes.Count ?? 0}{(session.Scanning ? ", scanning" : "")}, chests "
+                + string.Join(", ", session.Data.chests.Select(c => $"{c.label} ({c.contents}{(c.discovered ? ", seen" : "")}"
+                    + $"{(c.collect ? ", to collect" : "")}{(c.done ? ", collected" : "")})")));
             var route = navigation.Route;
             var nodes = session?.Scan?.Graph.Nodes;
             float length = 0f;
@@ -428,7 +437,8 @@ namespace DungeonGuide.Example
                 + $"{length.ToString("0.0", CultureInfo.InvariantCulture)} m{(navigation.RequiresGrapple ? ", grapple" : "")}");
             Console.WriteLine("hud: " + string.Join(" | ", UnityHost.Gui.Where(g => g.Text.Length > 0).Select(g => g.Text.Replace("\n", " / "))));
             Console.WriteLine($"map: {(Minimap.IsOpen() ? "large" : "small")}, {(view.Dungeon ? "dungeon" : "world")} view, floor {view.SelectedFloor}"
-                + $"{(view.RevealAll ? ", reveal all" : "")}{(view.Overlay ? ", overlay" : "")}{(view.Overview ? ", overview" : "")}");
+                + $"{(view.RevealAll ? ", reveal all" : "")}{(view.Overlay ? ", overlay" : "")}{(view.Overview ? ", overview" : "")}"
+                + (Player.m_localPlayer ? $", player at {Player.m_localPlayer.transform.position}" : ""));
             // What the plugin's UI shows: its texts in order, buttons in brackets.
             var texts = UnityEngine.Object.FindObjectsByType<TMP_Text>(FindObjectsSortMode.None).Where(t => t.text.Trim().Length > 0)
                 .Select(t => t.GetComponentInParent<Button>() ? "[" + t.text.Trim() + "]" : "\"" + t.text.Trim() + "\"");
