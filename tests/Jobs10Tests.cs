@@ -136,11 +136,12 @@ public class Jobs10Tests
             wait 1.5
             show
             give Pick tool 1
-            wait 1
+            wait 2.5
             show
             quit
             """, out _);
         Assert.Equal(new[] { "NoRoute", "NoRoute", "None" }, Navigation(output).Select(l => l.Split('(', ')')[1]));
+        Assert.DoesNotContain("route 0 nodes", Navigation(output)[2]);
     }
 
     [Fact]

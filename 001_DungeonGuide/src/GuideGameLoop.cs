@@ -142,9 +142,7 @@ namespace DungeonGuide
         private void UpdateRoute(DungeonSession session, Player player)
         {
             if (Time.unscaledTime < _nextRoute) return;
-            // Until navigation is ready (a scan or a re-validation runs), the route is retried every
-            // tick, so it follows as soon as the passages are verified.
-            _nextRoute = session.NavigationReady ? Time.unscaledTime + 1f : 0f;
+            _nextRoute = Time.unscaledTime + 1f;
             // The blocked-route hint is produced only once navigation is ready and is cleared
             // otherwise.
             _blockedHint = session.NavigationReady ? _validator.Inspect(session, _navigator, player) : null;
