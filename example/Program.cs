@@ -153,6 +153,7 @@ namespace DungeonGuide.Example
                     break;
                 case "walk": Walk(V(a, 1)); break;
                 case "jump": Jump(V(a, 1)); break;
+                case "jumpforce": Me.m_jumpForce = F(a[1]); break;
                 case "face": Me.transform.rotation = Quaternion.Euler(0f, F(a[1]), 0f); break;
                 case "wait": for (int i = Mathf.RoundToInt(F(a[1]) / UnityHost.FrameSeconds); i > 0; i--) Frame(); break;
                 // Input
