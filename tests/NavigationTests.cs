@@ -10,7 +10,7 @@ public class NavigationTests
 {
     public NavigationTests() => System.Threading.ThreadPool.SetMinThreads(8, 8);
 
-    // A 40 m hall; Extra lines build more of it before the player enters at (2, 5000, Z).
+    // A 40 m hall; the extra lines build more of it before the player enters at (2, 5000, Z).
     private static string Hall(string extra, string z = "5") => $"""
         dungeon Hall -2 4990 -2 42 5012 12
         room West -2 4999 -2 20 5005 12
