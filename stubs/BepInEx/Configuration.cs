@@ -85,8 +85,6 @@ namespace BepInEx.Configuration
         public string ConfigFilePath { get; }
         public bool SaveOnConfigSet { get; set; } = true;
 
-        public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null) { }
-
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
             ConfigFilePath = Path.GetFullPath(configPath); _owner = ownerMetadata;

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public partial class Attack
 {
-    public enum AttackType { Horizontal, Vertical, Projectile, None, Area, TriggerProjectile }
+    public enum AttackType { Horizontal, Projectile, None, TriggerProjectile }
 
     public AttackType m_attackType = AttackType.Horizontal;
     public string m_attackAnimation = "";

@@ -10,7 +10,6 @@ public partial class Inventory
 
     public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
     public void AddItem(ItemDrop.ItemData item) => m_inventory.Add(item);
-    public bool RemoveItem(ItemDrop.ItemData item) => m_inventory.Remove(item);
     public bool ContainsItem(ItemDrop.ItemData item) => m_inventory.Contains(item);
     public bool HaveItem(string name) => m_inventory.Exists(i => i.m_shared.m_name == name && i.m_stack > 0);
 }

@@ -9,8 +9,7 @@ public partial class ItemDrop : MonoBehaviour
     {
         public enum ItemType
         {
-            None, Material, Consumable, OneHandedWeapon, Bow, Shield, Helmet, Chest, Ammo, Customization, Legs, Hands,
-            Trophy, TwoHandedWeapon, Torch, Misc, Shoulder, Utility, Tool, Attach_Atgeir, Fish, TwoHandedWeaponLeft, AmmoNonEquipable, Trinket
+            Consumable, OneHandedWeapon, Bow, Ammo, TwoHandedWeapon, Torch, Misc, Tool, TwoHandedWeaponLeft, AmmoNonEquipable
         }
 
         public SharedData m_shared = new SharedData();
@@ -38,7 +37,6 @@ public partial class ItemDrop : MonoBehaviour
             public ItemType m_itemType = ItemType.Misc;
             public int m_toolTier;
             public bool m_useDurability;
-            public float m_maxDurability = 100f;
             public string m_ammoType = "";
             public HitData.DamageTypes m_damages;
             public HitData.DamageTypes m_damagesPerLevel;

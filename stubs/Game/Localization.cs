@@ -10,7 +10,6 @@ public partial class Localization
 
     public string GetSelectedLanguage() => m_language;
     public void SetLanguage(string language) => m_language = language;
-    public void AddWord(string key, string text) => m_translations[key] = text;
 
     /// <summary>Replaces each known "$word" with its translation; unknown words stay as written.</summary>
     public string Localize(string text) =>

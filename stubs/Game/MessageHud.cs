@@ -5,7 +5,7 @@ using UnityEngine;
 
 public partial class MessageHud : MonoBehaviour
 {
-    public enum MessageType { TopLeft = 1, Center = 2 }
+    public enum MessageType { Center = 2 }
 
     public static MessageHud instance;
     public readonly List<(MessageType type, string text)> m_messages = new List<(MessageType, string)>();

@@ -1,7 +1,4 @@
 // Stand-in for the game's Piece (not the real game): marks something a player built.
 using UnityEngine;
 
-public partial class Piece : MonoBehaviour
-{
-    public string m_name = "";
-}
+public partial class Piece : MonoBehaviour { }

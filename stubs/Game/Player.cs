@@ -26,10 +26,7 @@ public partial class Player : Character
     /// <summary>The equipped item, while it is still in the inventory.</summary>
     public ItemDrop.ItemData GetCurrentWeapon() =>
         m_rightItem != null && m_inventory.ContainsItem(m_rightItem) ? m_rightItem : null;
-    public void EquipItem(ItemDrop.ItemData item) => m_rightItem = item;
 
     /// <summary>Skill level 0..100 as a factor 0..1.</summary>
     public float GetSkillFactor(Skills.SkillType skill) => m_skills.TryGetValue(skill, out var level) ? Mathf.Clamp01(level / 100f) : 0f;
-    public void SetSkillLevel(Skills.SkillType skill, float level) => m_skills[skill] = level;
-    public void SetDebugFly(bool fly) => m_debugFly = fly;
 }

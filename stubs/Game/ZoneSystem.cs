@@ -11,5 +11,4 @@ public partial class ZoneSystem : MonoBehaviour
     private void OnDestroy() { if (instance == this) instance = null; }
 
     public bool GetGlobalKey(GlobalKeys key) => m_globalKeys.Contains(key);
-    public void SetGlobalKey(GlobalKeys key) => m_globalKeys.Add(key);
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperCenter = 1, MiddleCenter = 4 }
 
     public partial class GUIStyleState
     {
@@ -33,7 +33,7 @@ namespace UnityEngine
 
     public sealed partial class GUISkin
     {
-        public GUIStyle label = new GUIStyle(), box = new GUIStyle { alignment = TextAnchor.UpperCenter }, button = new GUIStyle { alignment = TextAnchor.MiddleCenter };
+        public GUIStyle label = new GUIStyle(), box = new GUIStyle { alignment = TextAnchor.UpperCenter };
     }
 
     // One thing drawn: "Box" or "Label", where, its text and the colour it was drawn in.
@@ -53,13 +53,7 @@ namespace UnityEngine
 
         static void Record(string kind, Rect rect, string text, GUIStyle style) => Drawn.Add(new GuiDrawn(kind, rect, text ?? "", style.normal.textColor));
 
-        public static void Box(Rect position, string text) => Record("Box", position, text, skin.box);
         public static void Box(Rect position, GUIContent content) => Record("Box", position, content?.text, skin.box);
-        public static void Box(Rect position, string text, GUIStyle style) => Record("Box", position, text, style);
-        public static void Box(Rect position, GUIContent content, GUIStyle style) => Record("Box", position, content?.text, style);
-        public static void Label(Rect position, string text) => Record("Label", position, text, skin.label);
-        public static void Label(Rect position, GUIContent content) => Record("Label", position, content?.text, skin.label);
         public static void Label(Rect position, string text, GUIStyle style) => Record("Label", position, text, style);
-        public static void Label(Rect position, GUIContent content, GUIStyle style) => Record("Label", position, content?.text, style);
     }
 }

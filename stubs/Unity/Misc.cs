@@ -20,7 +20,6 @@ namespace UnityEngine
             }
         };
 
-        public static string ToJson(object obj) => ToJson(obj, false);
         public static string ToJson(object obj, bool prettyPrint) => obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), Options(prettyPrint));
         public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, Options(false));
     }
@@ -33,14 +32,13 @@ namespace UnityEngine
         public bool loop;
     }
 
-    // Plays one non-looping state: its normalized time runs from 0 to 1 over stateLength seconds after Play.
+    // One non-looping state that is never played here, so it reads as finished.
     public partial class Animator : Behaviour
     {
         public RuntimeAnimatorController runtimeAnimatorController;
         public float stateLength = 1f;
         float _started = float.NegativeInfinity;
 
-        public void Play(string stateName) => _started = Time.time;
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
             new AnimatorStateInfo { length = stateLength, normalizedTime = (Time.time - _started) / stateLength };
         public bool IsInTransition(int layerIndex) => false;

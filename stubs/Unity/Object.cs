@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 
     public partial class Object
     {
@@ -65,8 +65,6 @@ namespace UnityEngine
         public int layer;
         public Transform transform { get; private set; }
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -75,7 +73,6 @@ namespace UnityEngine
             foreach (var t in components) if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
         }
 
-        public GameObject gameObject => this;
         public bool activeSelf => _active;
         public bool activeInHierarchy => _active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
@@ -98,7 +95,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
-        public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
@@ -142,7 +138,6 @@ namespace UnityEngine
         internal void Attach(GameObject owner) { gameObject = owner; owner.components.Add(this); }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
@@ -184,11 +179,7 @@ namespace UnityEngine
         public Vector3 localScale { get => _localScale; set { _localScale = value; Version++; } }
 
         public Transform parent { get => _parent; set => SetParent(value, true); }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
-
-        public void SetParent(Transform p) => SetParent(p, true);
 
         public void SetParent(Transform p, bool worldPositionStays)
         {
@@ -223,7 +214,6 @@ namespace UnityEngine
             set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 lossyScale => _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
@@ -299,22 +289,11 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) { if (routine != null) { routine.done = true; coroutines.Remove(routine); } }
     }
 
-    public partial class YieldInstruction { }
-
-    public sealed partial class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-
-    public sealed partial class WaitForEndOfFrame : YieldInstruction { }
-
-    // A running IEnumerator: the host steps it once a frame; it honours null, WaitForSeconds, nested IEnumerators and Coroutines.
-    public sealed partial class Coroutine : YieldInstruction
+    // A running IEnumerator: the host steps it once a frame; it honours null, nested IEnumerators and Coroutines.
+    public sealed partial class Coroutine
     {
         readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         readonly MonoBehaviour _owner;
-        float _resumeAt;
         int _steppedFrame = -1;
         Coroutine _waitFor;
         internal bool done;
@@ -323,7 +302,7 @@ namespace UnityEngine
 
         internal void Step()
         {
-            if (done || _steppedFrame == Time.frameCount || Time.time < _resumeAt || (_waitFor != null && !_waitFor.done)) return;
+            if (done || _steppedFrame == Time.frameCount || (_waitFor != null && !_waitFor.done)) return;
             _steppedFrame = Time.frameCount;
             _waitFor = null;
             while (_stack.Count > 0)
@@ -336,7 +315,6 @@ namespace UnityEngine
                 switch (top.Current)
                 {
                     case IEnumerator nested: _stack.Push(nested); continue;
-                    case WaitForSeconds w: _resumeAt = Time.time + w.seconds; return;
                     case Coroutine c: _waitFor = c; return;
                     default: return;
                 }

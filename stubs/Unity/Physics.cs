@@ -13,9 +13,6 @@ namespace UnityEngine
             ["Default"] = 0, ["TransparentFX"] = 1, ["Ignore Raycast"] = 2, ["Water"] = 4, ["UI"] = 5
         };
         static int _next = 8;
-        public int value;
-        public static implicit operator int(LayerMask m) => m.value;
-        public static implicit operator LayerMask(int v) => new LayerMask { value = v };
 
         // Names beyond Unity's built-in ones get the next free layer on first use.
         public static int NameToLayer(string name)
@@ -40,7 +37,6 @@ namespace UnityEngine
         public Vector3 point, normal;
         public float distance;
         public Collider collider;
-        public Transform transform => collider ? collider.transform : null;
     }
 
     public partial class Rigidbody : Component { }

@@ -22,8 +22,6 @@ namespace UnityEngine
     public static partial class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine(message);
-        public static void LogError(object message) => Console.WriteLine(message);
         public static void LogException(Exception e) => Console.WriteLine(e);
     }
 }

@@ -8,11 +8,11 @@ namespace TMPro
 {
     public enum TextAlignmentOptions
     {
-        TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight, Midline, MidlineLeft, MidlineRight
+        TopLeft, Left = 3, Center
     }
 
-    public enum TextWrappingModes { NoWrap, Normal, PreserveWhitespace, PreserveWhitespaceNoWrap }
-    public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
+    public enum TextWrappingModes { NoWrap, Normal, PreserveWhitespace }
+    public enum TextOverflowModes { Overflow, Ellipsis }
 
     public partial class TMP_FontAsset : UnityEngine.Object { }
 

@@ -5,9 +5,9 @@ using System.IO.Compression;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum TextureFormat { RGBA32 = 4 }
+    public enum FilterMode { Bilinear = 1 }
+    public enum TextureWrapMode { Repeat, Clamp }
 
     public partial class Texture : Object
     {

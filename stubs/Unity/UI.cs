@@ -10,7 +10,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> _listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => _listeners.Add(call);
-        public void RemoveAllListeners() => _listeners.Clear();
         public void Invoke() { foreach (var l in _listeners.ToArray()) l(); }
     }
 }
@@ -20,7 +19,7 @@ namespace UnityEngine
     public sealed partial class CanvasGroup : Behaviour
     {
         public float alpha = 1f;
-        public bool interactable = true, blocksRaycasts = true;
+        public bool blocksRaycasts = true;
     }
 }
 
@@ -45,7 +44,7 @@ namespace UnityEngine.UI
 
     public partial class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Simple, Sliced }
         public Sprite sprite;
         public Type type;
     }
@@ -67,20 +66,17 @@ namespace UnityEngine.UI
         };
     }
 
-    public partial struct SpriteState
-    {
-        public Sprite highlightedSprite, pressedSprite, selectedSprite, disabledSprite;
-    }
+    public partial struct SpriteState { }
 
     public partial struct Navigation
     {
-        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        public enum Mode { None = 0, Automatic = 3 }
         public Mode mode;
     }
 
     public partial class Selectable : UIBehaviour
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        public enum Transition { None, ColorTint }
         public bool interactable = true;
         public Transition transition = Transition.ColorTint;
         public ColorBlock colors = ColorBlock.defaultColorBlock;
@@ -97,17 +93,17 @@ namespace UnityEngine.UI
 
     public partial class Scrollbar : Selectable
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+        public enum Direction { BottomToTop = 2 }
         public RectTransform handleRect;
         public Direction direction;
     }
 
     public partial class ScrollRect : UIBehaviour
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
+        public enum MovementType { Elastic = 1, Clamped }
+        public enum ScrollbarVisibility { AutoHide = 1 }
         public RectTransform content, viewport;
-        public bool horizontal = true, vertical = true;
+        public bool horizontal = true;
         public MovementType movementType = MovementType.Elastic;
         public float scrollSensitivity = 1f;
         public Scrollbar verticalScrollbar;
@@ -130,7 +126,7 @@ namespace UnityEngine.UI
 
     public partial class GridLayoutGroup : LayoutGroup
     {
-        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
+        public enum Constraint { FixedColumnCount = 1 }
         public Constraint constraint;
         public int constraintCount = 2;
         public Vector2 cellSize = new Vector2(100f, 100f), spacing;
@@ -138,7 +134,7 @@ namespace UnityEngine.UI
 
     public partial class ContentSizeFitter : UIBehaviour
     {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
+        public enum FitMode { PreferredSize = 2 }
         public FitMode verticalFit;
     }
 
