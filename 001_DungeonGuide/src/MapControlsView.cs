@@ -71,7 +71,8 @@ namespace DungeonGuide
             _toolbar.SetMapOpen(mapOpen);
             Root.gameObject.SetActive(session != null);
             _legend.SetAvailable(session != null && mapOpen && state.Dungeon);
-            if (session == null)
+            // The toolbar lives on the large map: while that is closed its texts and layout wait.
+            if (session == null || !mapOpen)
             {
                 return;
             }
