@@ -214,6 +214,8 @@ namespace DungeonGuide.Example
         private void Frame()
         {
             UnityHost.Frame();
+            // A frame takes real time too, so the plugin's background work (floor analysis, cache I/O) keeps pace.
+            System.Threading.Thread.Sleep(1);
             if (_dialog == TextInput.IsVisible()) return;
             _dialog = !_dialog;
             if (_dialog) Console.WriteLine($"[Dialog] {TextInput.instance.m_topic}: {TextInput.instance.m_text}");
