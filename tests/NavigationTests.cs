@@ -33,6 +33,18 @@ public class NavigationTests
     private static int[][] Explored(JsonElement run) =>
         run.GetProperty("visited").EnumerateArray().Select(k => k.GetString().Split('_').Select(int.Parse).ToArray()).ToArray();
 
+    // A dump's pixels: the stand-in writes one IDAT of unfiltered RGBA rows, each after its filter byte.
+    private static (byte, byte, byte, byte)[] Pixels(string png)
+    {
+        var bytes = File.ReadAllBytes(png);
+        var rows = new MemoryStream();
+        using (var z = new System.IO.Compression.ZLibStream(new MemoryStream(bytes, 41, bytes.Length - 41 - 16), System.IO.Compression.CompressionMode.Decompress))
+            z.CopyTo(rows);
+        var raw = rows.ToArray();
+        return Enumerable.Range(0, 768 * 768).Select(i => i * 4 + 1 + i / 768)
+            .Select(i => (raw[i], raw[i + 1], raw[i + 2], raw[i + 3])).ToArray();
+    }
+
     [Fact]
     public void WalkingRevealsItsOwnFloorInSightAndASecondVisitKeepsIt()
     {
@@ -49,7 +61,11 @@ public class NavigationTests
             wait 12
 
             """;
-        HostHarness.Run(world + "walk 14 5000 5.5\nwait 1\nquit\n", out var config);
+        string png = Path.Combine(Path.GetTempPath(), "dungeonguide-visits-" + System.Guid.NewGuid().ToString("N") + ".png");
+        HostHarness.Run(world + $"walk 14 5000 5.5\nwait 1\nmap open\nwait 1\ndump {png}\nquit\n", out var config);
+        // The fogged map paints the visited room in its colour (124, 177, 117).
+        Assert.Contains(Pixels(png), p => p == (124, 177, 117, 255));
+        File.Delete(png);
         var run = Run(config);
         var keys = Explored(run);
         Assert.DoesNotContain(keys, k => k[1] < 10000);
@@ -156,7 +172,7 @@ public class NavigationTests
             quit
             """, out var config);
         Assert.Equal(new[] { "Location saved: Location 1", "Location saved: Location 2", "Location: Location 1", "Location deleted: Location 1",
-            "Location: Location 2", "Saved: Start", "Location saved: Location 2", "Location: Location 2", "Saved: Corner",
+            "Location: Location 2", "Location saved: Start", "Location saved: Location 2", "Location: Location 2", "Location saved: Corner",
             "Location saved: Location 3", "Location deleted: Location 3" }, Lines(output, "[Notice]").Select(l => l.Substring(9)));
         Assert.Equal("hud: Location 1 | Turn around · 3.5 m", Lines(output, "hud:").Single());
         // Alt+click on fog (x 24) placed nothing; the map's location sits on the explored floor at x 11.25.

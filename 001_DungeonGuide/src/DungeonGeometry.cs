@@ -400,7 +400,7 @@ namespace DungeonGuide
             session.Scan = scan;
             session.Layout = geometry.Layout;
             session.Floors = geometry.Layout.Levels;
-            session.NavigationReady = geometry.Complete;
+            session.NavigationReady = geometry.Complete && !session.GeometryDirty;
             session.HasPartialGeometry = !geometry.Complete;
             // An incomplete or dirty restore leaves navigation off and requests a rescan.
             session.GeometryNeedsScan = !geometry.Complete || session.GeometryDirty;

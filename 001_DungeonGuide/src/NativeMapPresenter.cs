@@ -102,11 +102,12 @@ namespace DungeonGuide
 
             _controls.Refresh(session, _state, _renderer.DisplayedFloor, Minimap.IsOpen());
             var show = session?.Scan != null && _renderer.DisplayedFloor >= 0
-                                             && session.Floors.Count > 0 && _state.Dungeon;
+                                             && session.Floors.Count > 0 && _state.Dungeon
+                                             && Player.m_localPlayer;
             DungeonVisible = show;
             // ShowDungeon reads the local player's position, so without a player the layers are
             // hidden.
-            if (show && Player.m_localPlayer)
+            if (show)
             {
                 ShowDungeon(session);
             }

@@ -66,7 +66,7 @@ internal sealed class WaypointActions
     private void AcceptName(DungeonSession session, WaypointRecord record, string value)
     {
         if (!ReferenceEquals(_runtime.Session, session) || session.ReadOnly) return;
-        if (new WaypointRegistry(session.Data.waypoints).Rename(record, value)) SaveNotice(session, _text.ChestSaved + record.label);
+        if (new WaypointRegistry(session.Data.waypoints).Rename(record, value)) SaveNotice(session, _text.WaypointAdded + record.label);
     }
 
     public void Remove(DungeonSession session, WaypointRecord record)
