@@ -53,7 +53,7 @@ namespace DungeonGuide
         /// Shows a notice and returns null when nothing is under the crosshair. Callers stop on
         /// null and never touch the registry.
         /// </summary>
-        private ChestRecord Actual(DungeonSession session)
+        private ChestRecord CurrentChest(DungeonSession session)
         {
             Container container = _selector.Select(Player.m_localPlayer);
             if (!container)
@@ -66,7 +66,7 @@ namespace DungeonGuide
 
         public void Mark(DungeonSession session)
         {
-            ChestRecord record = Actual(session);
+            ChestRecord record = CurrentChest(session);
             if (record == null) return;
             session.Chests.Mark(record);
             _lifecycle.Save(session);
@@ -76,7 +76,7 @@ namespace DungeonGuide
 
         public ChestRecord Collect(DungeonSession session)
         {
-            ChestRecord record = Actual(session);
+            ChestRecord record = CurrentChest(session);
             if (record == null) return null;
             session.Chests.Collect(record);
             _lifecycle.Save(session);
@@ -86,7 +86,7 @@ namespace DungeonGuide
 
         public void Name(DungeonSession session, Func<bool> stillActive)
         {
-            ChestRecord chest = Actual(session);
+            ChestRecord chest = CurrentChest(session);
             // The dialog answers later. If no TextInput instance exists, nothing is asked and no
             // notice is shown.
             if (chest == null || !TextInput.instance) return;

@@ -194,8 +194,8 @@ namespace DungeonGuide
         {
             // Flat means the narrower horizontal side is at least 0.5 and the height is at most
             // half of it. For example, 2×0.2×1 is floor-like, while a 0.3-wide door leaf is not.
-            float top = Mathf.Min(bounds.size.x, bounds.size.z);
-            return top >= .5f && bounds.size.y <= top * .5f;
+            float narrowSide = Mathf.Min(bounds.size.x, bounds.size.z);
+            return narrowSide >= .5f && bounds.size.y <= narrowSide * .5f;
         }
     }
     internal sealed class DoorPassageVerifier
@@ -340,14 +340,13 @@ namespace DungeonGuide
     {
         public static CachedGeometry Capture(DungeonSession session)
         {
-            var geometry = new CachedGeometry(session.Scan.Graph, session.Layout)
+            return new CachedGeometry(session.Scan.Graph, session.Layout)
             {
                 Spacing = session.Scan.Spacing,
                 Truncated = session.Scan.Truncated,
                 Complete = !session.HasPartialGeometry && !session.GeometryNeedsScan && !session.GeometryDirty,
-                Entrance = session.Area.ObservedEntrance ? session.Area.Entrance : (Point?)null
+                Entrance = session.Area.ObservedEntrance ? session.Area.Entrance : null
             };
-            return geometry;
         }
         public static ScanResult Index(CachedGeometry geometry, System.Threading.CancellationToken cancellation)
         {

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace DungeonGuide
 {
-    [BepInPlugin("zip.dungeonguide", "Valheim Dungeon Guide", "0.1.2.681")]
+    [BepInPlugin(PluginInfo.Guid, PluginInfo.Name, PluginInfo.Version)]
     public sealed class DungeonGuide : BaseUnityPlugin
     {
         private GuideGameLoop _loop;
@@ -125,7 +125,7 @@ namespace DungeonGuide
         {
             // Run data sits in a DungeonGuide folder under the BepInEx config path. Cached
             // geometry uses a Geometry subfolder of the same folder.
-            var root = Path.Combine(BepInEx.Paths.ConfigPath, "DungeonGuide");
+            var root = Path.Combine(Paths.ConfigPath, "DungeonGuide");
             return new SessionLifecycle(new JsonRunRepository(root, new SaveMigration()), Logger, notice, text);
         }
 
@@ -165,5 +165,5 @@ namespace DungeonGuide
             _changes = new WorldChangeHooks(runtime.DoorObserved, destruction.Observe,
                 e => Logger.LogError(e));
         }
-    } // end DungeonGuide
-} // end DungeonGuide
+    }
+}

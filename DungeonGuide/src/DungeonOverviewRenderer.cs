@@ -14,7 +14,7 @@ internal sealed class DungeonOverviewRenderer : IDisposable
     private DungeonSession _session;
     private NavGraph _graph;
     private OverviewCatalogPair _catalog;
-    private System.Collections.Generic.IEnumerator<byte> _catalogJob;
+    private IEnumerator<byte> _catalogJob;
     private bool _revealAll;
     private int _visibleCursor, _allCursor, _revisionBase;
     private int _explorationRevision = -1;

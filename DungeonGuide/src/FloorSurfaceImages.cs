@@ -34,12 +34,11 @@ internal sealed class FloorSurfaceImages : IDisposable
 
     private static Texture2D CreateTexture(int size)
     {
-        var texture = new Texture2D(size, size, TextureFormat.RGBA32, false)
+        return new Texture2D(size, size, TextureFormat.RGBA32, false)
         {
             filterMode = FilterMode.Bilinear,
             wrapMode = TextureWrapMode.Clamp
         };
-        return texture;
     }
 
     public void Dispose()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using UnityEngine;
-using TextureImages = DungeonGuide.FloorSurfaceImages;
 
 namespace DungeonGuide;
 
@@ -16,14 +15,14 @@ internal sealed class FloorSurfaceRenderer : IDisposable
     private readonly FloorPlanRaster _raster;
     private readonly IncrementalFloorFog _fog;
     private readonly FloorFogMask _publishedFog;
-    private readonly TextureImages _images;
+    private readonly FloorSurfaceImages _images;
     private Color32[] _tilePixels, _fullPixels;
     private readonly Color32[] _terrain;
     private readonly Color32[] _cloud;
     private readonly HashSet<int> _completed = new();
     private IEnumerator<byte> _job;
     private bool _indexed, _uploaded, _initialTilesComplete;
-    private int _visits = -1, _visitCursor, _changeCursor;
+    private int _visitsGeneration = -1, _visitCursor, _changeCursor;
     private long _oldestChange;
     private float _nextDiagnostic;
 
@@ -34,7 +33,7 @@ internal sealed class FloorSurfaceRenderer : IDisposable
         _publishedFog = new FloorFogMask(raster);
         Array.Copy(_fog.Fog.Opacity, _publishedFog.Opacity, _publishedFog.Opacity.Length);
         _terrain = new Color32[raster.Size * raster.Size];
-        _images = new TextureImages(raster.Size);
+        _images = new FloorSurfaceImages(raster.Size);
         _cloud = new Color32[_terrain.Length];
         _job = Initialize().GetEnumerator();
     }
@@ -59,16 +58,16 @@ internal sealed class FloorSurfaceRenderer : IDisposable
     {
         _fog.Observe(exploration);
         ObserveLatency(exploration);
-        if (_visits != visits.Generation)
+        if (_visitsGeneration != visits.Generation)
         {
             // Re-visits can change an existing tile's color, so retain the
             // finished image and correct the whole small space lazily.
             _fog.InvalidateAll();
-            _visits = visits.Generation;
+            _visitsGeneration = visits.Generation;
             _visitCursor = 0;
         }
         while (_visitCursor < visits.Changes.Count)
-            _fog.Invalidate(visits.Changes[_visitCursor++].Item1);
+            _fog.Invalidate(visits.Changes[_visitCursor++].Key);
     }
 
     private void AdvanceWork(Exploration exploration, Exploration visits, FrameWorkBudget budget)
@@ -123,8 +122,8 @@ internal sealed class FloorSurfaceRenderer : IDisposable
         while (_changeCursor < exploration.Changes.Count)
         {
             var change = exploration.Changes[_changeCursor++];
-            if (Ready && change.Item2 == _raster.Floor && _oldestChange == 0)
-                _oldestChange = change.Item3;
+            if (Ready && change.Floor == _raster.Floor && _oldestChange == 0)
+                _oldestChange = change.Timestamp;
         }
     }
 
@@ -163,7 +162,7 @@ internal sealed class FloorSurfaceRenderer : IDisposable
     {
         foreach (var step in _fog.Update(tile, exploration))
             yield return step;
-        var region = new FogTileRegion(_raster.Size, tile, 32, 0);
+        var region = new FogTileRegion(_raster.Size, tile, IncrementalFloorFog.TileSize, 0);
         PrepareTileBuffers(region.Width * region.Height);
         foreach (var step in PaintTile(region, visits))
             yield return step;

@@ -91,7 +91,7 @@ namespace DungeonGuide
 				if (Route.Count > 0) break;
 			}
 		}
-		IEnumerable<object> SearchColumn(ScanResult scan, GrappleRouteTopology topology, GrappleCandidateIndex candidates, int source, ValueTuple<int, int> column, GrappleEquipment hook)
+		IEnumerable<object> SearchColumn(ScanResult scan, GrappleRouteTopology topology, GrappleCandidateIndex candidates, int source, (int, int) column, GrappleEquipment hook)
 		{
 			// Waits for budget before touching the column. Yielding null gives up the frame, and
 			// BeginFrame then starts a fresh allowance.

@@ -10,7 +10,7 @@ namespace DungeonGuide
 		{
 			// Hotkeys are ignored while text is being entered, so typing a name or a chat line
 			// does not trigger commands.
-			if (!global::Player.m_localPlayer || TextInput.IsVisible() || Chat.instance && Chat.instance.HasFocus()) return;
+			if (!Player.m_localPlayer || TextInput.IsVisible() || Chat.instance && Chat.instance.HasFocus()) return;
 			if (_settings.World.Value.IsDown()) { _command(GuideCommand.ToggleWorld); }
 			if (_settings.Overlay.Value.IsDown()) _command(GuideCommand.ToggleOverlay);
 			// When a location shortcut fires, chest and navigation shortcuts are skipped. This
@@ -37,7 +37,7 @@ namespace DungeonGuide
 		}
 		void DispatchFloorShortcuts()
 		{
-			if (global::Minimap.IsOpen() && Input.GetKeyDown(KeyCode.End)) _command(GuideCommand.ToggleOverview);
+			if (Minimap.IsOpen() && Input.GetKeyDown(KeyCode.End)) _command(GuideCommand.ToggleOverview);
 			if (Input.GetKeyDown(KeyCode.PageUp)) _command(GuideCommand.FloorUp); if (Input.GetKeyDown(KeyCode.PageDown)) _command(GuideCommand.FloorDown);
 			if (Input.GetKeyDown(KeyCode.Home)) _command(GuideCommand.Follow);
 		}

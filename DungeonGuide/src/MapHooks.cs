@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using HarmonyLib;
 using System.Reflection;
-using UiMinimap = global::Minimap;
 namespace DungeonGuide
 {
 	sealed class MapHooks : IDisposable
@@ -37,16 +36,16 @@ namespace DungeonGuide
 		void InstallPointerGuards()
 		{
 			// Patches every overload whose name the policy selects.
-			foreach (MethodInfo method in typeof(UiMinimap).GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(m => NativeMapInteractionPolicy.RequiresPointerGuard(m.Name)))
-				_harmony.Patch(method, prefix: new HarmonyMethod(typeof(MapHooks), nameof(AllowPointer)), finalizer: null);
+			foreach (MethodInfo method in typeof(Minimap).GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(m => NativeMapInteractionPolicy.RequiresPointerGuard(m.Name)))
+				_harmony.Patch(method, prefix: new HarmonyMethod(typeof(MapHooks), nameof(AllowPointer)));
 		}
 		void InstallWorldReveal()
 		{
-			foreach (MethodInfo method in typeof(UiMinimap).GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(m => m.Name == ShowPointOnMapMethod)) _harmony.Patch(method, prefix: new HarmonyMethod(typeof(MapHooks), nameof(RevealWorld)));
+			foreach (MethodInfo method in typeof(Minimap).GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(m => m.Name == ShowPointOnMapMethod)) _harmony.Patch(method, prefix: new HarmonyMethod(typeof(MapHooks), nameof(RevealWorld)));
 		}
 		void InstallModeGuard()
 		{
-			foreach (MethodInfo method in typeof(UiMinimap).GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(m => m.Name == SetMapModeMethod)) _harmony.Patch(method, prefix: new HarmonyMethod(typeof(MapHooks), nameof(AllowModeChange)));
+			foreach (MethodInfo method in typeof(Minimap).GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(m => m.Name == SetMapModeMethod)) _harmony.Patch(method, prefix: new HarmonyMethod(typeof(MapHooks), nameof(AllowModeChange)));
 		}
 	}
 }

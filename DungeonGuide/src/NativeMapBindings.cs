@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Reflection;
-using UiMinimap = global::Minimap;
 namespace DungeonGuide
 {
 	sealed class NativeMapBindings
@@ -22,8 +21,8 @@ namespace DungeonGuide
 		const string BiomeNameSmallField = "m_biomeNameSmall";
 		static readonly string[] s_largeChrome = { PinRootLargeField, PinNameRootLargeField, LargeMarkerField, LargeShipMarkerField, BiomeNameLargeField };
 		static readonly string[] s_smallChrome = { PinRootSmallField, PinNameRootSmallField, SmallMarkerField, SmallShipMarkerField, BiomeNameSmallField };
-		readonly UiMinimap _boundMap;
-		public NativeMapBindings(UiMinimap map) { _boundMap = map; }
+		readonly Minimap _boundMap;
+		public NativeMapBindings(Minimap map) { _boundMap = map; }
 		public RawImage SmallImage { get { return Field(MapImageSmallField) as RawImage; } }
 		public RawImage LargeImage { get { return Field(MapImageLargeField) as RawImage; } }
 		public GameObject LargeRoot { get { return Object(LargeRootField); } }

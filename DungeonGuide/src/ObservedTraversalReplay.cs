@@ -54,7 +54,7 @@ namespace DungeonGuide
 		static void PublishResult(ScanResult scan, TraversalProof proof, int from, int to, bool clear)
 		{
 			if (clear) { ObservedTraversalBinding.Bind(scan.Graph, scan.TraversalCandidates, proof, from, to); return; }
-			ValueTuple<string, string> key = (scan.Graph.Nodes[from].Key, scan.Graph.Nodes[to].Key);
+			(string, string) key = (scan.Graph.Nodes[from].Key, scan.Graph.Nodes[to].Key);
 			// Verified is cleared on the edge object itself before it is dropped from the
 			// candidates, so any other holder of that edge sees it as unverified.
 			if (scan.TraversalCandidates.TryGetValue(key, out NavEdge edge)) edge.Verified = false;
@@ -62,7 +62,7 @@ namespace DungeonGuide
 		}
 		static void RemoveDuplicates(List<TraversalProof> proofs)
 		{
-			HashSet<ValueTuple<string, string>> seen = new HashSet<ValueTuple<string, string>>();
+			HashSet<(string, string)> seen = new HashSet<(string, string)>();
 			// Walking backwards keeps indices valid during removal and keeps the last proof for
 			// each endpoint pair.
 			for (int i = proofs.Count - 1; i >= 0; i--) if (!seen.Add((Point.Key(proofs[i].from), Point.Key(proofs[i].to)))) proofs.RemoveAt(i);

@@ -10,10 +10,7 @@ namespace DungeonGuide
     }
     internal static class PluginBuild
     {
-        /// <summary>
-        /// This literal duplicates PluginInfo.Version; keep the two equal.
-        /// </summary>
-        internal const string Version = "0.1.2.681";
+        internal const string Version = PluginInfo.Version;
         internal const string DisplayVersion = PluginInfo.DisplayVersion;
     }
 }
