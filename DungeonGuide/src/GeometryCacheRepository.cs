@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace DungeonGuide
 {
@@ -13,13 +14,13 @@ namespace DungeonGuide
     /// </summary>
     internal sealed class GeometryCacheWorker
     {
-        System.Threading.Tasks.Task _tail = System.Threading.Tasks.Task.CompletedTask;
-        public System.Threading.Tasks.Task<T> Enqueue<T>(Func<T> work)
+        Task _tail = Task.CompletedTask;
+        public Task<T> Enqueue<T>(Func<T> work)
         {
             // Reading the earlier fault marks it observed. That fault never reaches this item's
             // result.
             var result = _tail.ContinueWith(previous => { if (previous.IsFaulted) _ = previous.Exception; return work(); },
-                System.Threading.CancellationToken.None, System.Threading.Tasks.TaskContinuationOptions.None, System.Threading.Tasks.TaskScheduler.Default);
+                CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.Default);
             _tail = result;
             return result;
         }
@@ -63,7 +64,7 @@ namespace DungeonGuide
             if (_protected.Contains(key)) return false;
             // The 64 MiB limit matches ReadPayload, which accepts 64 MiB of payload plus 32
             // checksum bytes.
-            GeometryCacheFormat.Count(payload.Length, 64 * 1024 * 1024);
+            GeometryCacheFormat.Count(payload.Length, GeometryCacheFormat.MaxBytes);
             string path = PathFor(key);
             // An existing file is replaced only when it reads back valid or could be copied aside.
             if (File.Exists(path) && !CanReplace(key, path)) return false;
@@ -85,7 +86,7 @@ namespace DungeonGuide
         {
             using (var file = File.OpenRead(path))
             using (var reader = new BinaryReader(file))
-                if (GeometryCacheFormat.ReadText(reader) != "ValheimDungeonGeometry" || reader.ReadInt32() > 1)
+                if (GeometryCacheFormat.ReadText(reader) != "ValheimDungeonGeometry" || reader.ReadInt32() > GeometryCacheFormat.Version)
                     throw new NotSupportedException("The existing geometry cache requires a different or newer format.");
         }
 
@@ -119,9 +120,9 @@ namespace DungeonGuide
             try
             {
                 // Files over the size limit are protected rather than copied.
-                if (new FileInfo(path).Length > 64L * 1024 * 1024 + 32) { _protected.Add(key); return; }
+                if (new FileInfo(path).Length > GeometryCacheFormat.MaxBytes + 32L) { _protected.Add(key); return; }
                 string preserved = path + ".invalid." + Guid.NewGuid().ToString("N");
-                System.IO.File.Copy(path, preserved);
+                File.Copy(path, preserved);
                 // Copy first, then mark stale. A failure at either step protects the key.
                 MarkStale(path);
             }
@@ -141,7 +142,7 @@ namespace DungeonGuide
                 long size = stream.Length;
                 // 32 bytes is a bare checksum over an empty payload. The maximum is 64 MiB plus
                 // 32, which also keeps the int cast below valid.
-                if (size < 32 || size > 64L * 1024 * 1024 + 32) throw new InvalidDataException("Geometry cache file size is invalid.");
+                if (size < 32 || size > GeometryCacheFormat.MaxBytes + 32L) throw new InvalidDataException("Geometry cache file size is invalid.");
                 using (var reader = new BinaryReader(stream))
                 {
                     var content = reader.ReadBytes((int)size);

@@ -40,7 +40,7 @@ internal sealed class GeometryScanner {
 		_work = work;
 		// Any overflow counted after this snapshot marks the result truncated.
 		long overflowRevision = _physics.BufferOverflows;
-		var result = new ScanResult(null) { Spacing = spacing };
+		var result = new ScanResult { Spacing = spacing };
 		foreach (var step in SampleColumns(area, result, limit, work)) yield return step;
 		if (sampleOnly) {
 			result.Truncated |= _physics.BufferOverflows != overflowRevision;

@@ -10,13 +10,13 @@ internal sealed class GraphLocator(GeometryPhysics physics) {
 	public int Snap(ScanResult scan, Vector3 position, float max = 3.2f, int floor = -1) {
 		if (scan == null) return -1;
 		int best = -1; float bestDistance = max;
-		foreach (int value in NearbyNodes(scan, position, max)) {
-			if (floor >= 0 && scan.Graph.Nodes[value].Floor != floor) continue;
-			var sample = UnityPoints.V(scan.Graph.Nodes[value].Position);
+		foreach (int node in NearbyNodes(scan, position, max)) {
+			if (floor >= 0 && scan.Graph.Nodes[node].Floor != floor) continue;
+			var sample = UnityPoints.V(scan.Graph.Nodes[node].Position);
 			// bestDistance shrinks as matches are found, so later nodes must be strictly closer,
 			// and the sight check only runs for such candidates.
 			if (!TryReachableDistance(position, sample, bestDistance, out var distance)) continue;
-			bestDistance = distance; best = value;
+			bestDistance = distance; best = node;
 		}
 		return best;
 	}
@@ -28,7 +28,7 @@ internal sealed class GraphLocator(GeometryPhysics physics) {
 		for (int dx = -radius; dx <= radius; dx++)
 			for (int dz = -radius; dz <= radius; dz++)
 				if (scan.Columns.TryGetValue((x + dx, z + dz), out var nodes))
-					foreach (int value in nodes) yield return value;
+					foreach (int node in nodes) yield return node;
 	}
 
 	private bool TryReachableDistance(Vector3 origin, Vector3 sample, float limit,

@@ -18,7 +18,7 @@ internal sealed class GrappleFallbackSearch(GeometryPhysics physics) {
 	public List<int> Route => _probe.Route;
 	public bool Pending => _job != null;
 	private int _start = -1;
-	public UnityEngine.Vector3 Anchor => _probe.Anchor;
+	public Vector3 Anchor => _probe.Anchor;
 	public bool IsPassage(int from, int to) => _probe.IsPassage(from, to);
 	public void Reset() {
 		_job?.Dispose(); _job = null; _scan = null; _hook = null;

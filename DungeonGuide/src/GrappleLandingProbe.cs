@@ -79,10 +79,10 @@ internal sealed class GrappleLandingProbe(GeometryPhysics physics) {
 			foreach (var wait in Reserve()) yield return wait;
 			var point = origin + UnityPoints.V(shot.At((float)step / steps));
 			if (step == steps) {
-				var target = point - previous;
+				var segment = point - previous;
 				// The last point stops radius+.1 short along the final segment, so the anchor
 				// surface itself does not fail the sweep.
-				point -= target.normalized * (hook.Radius + .1f);
+				point -= segment.normalized * (hook.Radius + .1f);
 			}
 			if (!_physics.Clear(previous, point, hook.Radius))
 				{ complete(null); yield break; }

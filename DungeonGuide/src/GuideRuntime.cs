@@ -57,7 +57,7 @@ namespace DungeonGuide
         private string World
         {
             // Null when the game has no world id. Tick then closes the session.
-            get { var id = GameWorld.Id; return id?.ToString(CultureInfo.InvariantCulture); }
+            get { return GameWorld.Id?.ToString(CultureInfo.InvariantCulture); }
         }
 
         public void Tick()

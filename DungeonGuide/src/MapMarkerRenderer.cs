@@ -51,7 +51,7 @@ namespace DungeonGuide
         }
 
         public void Render(DungeonSession session, MapViewState view, NavigationCoordinator navigator,
-            global::Player player, FloorPlanRaster raster, FloorFogMask fog, bool reveal)
+            Player player, FloorPlanRaster raster, FloorFogMask fog, bool reveal)
         {
             _fog = fog;
             _reveal = reveal;
@@ -69,13 +69,13 @@ namespace DungeonGuide
             ClearPixels();
             // Later draws overwrite earlier ones, so the player ends on top, then the entrance,
             // waypoints, chests, features and route.
-            int range = raster.Floor;
-            DrawRoute(session, navigator, range, reveal);
-            DrawFeatures(session, range, reveal, raster);
-            DrawChests(session, range, reveal);
-            DrawWaypoints(session, navigator, range);
-            DrawEntrance(session, range, reveal);
-            DrawPlayer(view, player, range);
+            int floor = raster.Floor;
+            DrawRoute(session, navigator, floor, reveal);
+            DrawFeatures(session, floor, reveal, raster);
+            DrawChests(session, floor, reveal);
+            DrawWaypoints(session, navigator, floor);
+            DrawEntrance(session, floor, reveal);
+            DrawPlayer(view, player, floor);
             UploadChanges();
         }
 
@@ -350,7 +350,7 @@ namespace DungeonGuide
             finally { _reveal = wasReveal; }
         }
 
-        private void DrawPlayer(MapViewState view, global::Player player, int floor)
+        private void DrawPlayer(MapViewState view, Player player, int floor)
         {
             // The player appears only on the floor being viewed.
             if (view.CurrentFloor != floor) return;
