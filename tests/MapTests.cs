@@ -10,7 +10,7 @@ namespace DungeonGuide.Tests;
 // in a crypt of two floors joined by stairs.
 public class MapTests
 {
-    // Enough pool threads for the plugin's background work (see Jobs10Tests).
+    // Enough pool threads for the plugin's background work (see ChestAndPassageTests).
     public MapTests() => System.Threading.ThreadPool.SetMinThreads(8, 8);
 
     private const string Crypt = """

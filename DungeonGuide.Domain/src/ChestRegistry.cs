@@ -34,7 +34,7 @@ namespace DungeonGuide
         /// </summary>
         public ChestRecord Observe(ChestSnapshot snapshot)
         {
-            var record = _records.FirstOrDefault(c => c.id == snapshot.Id || (c.id == snapshot.LegacyId));
+            var record = _records.FirstOrDefault(c => c.id == snapshot.Id || c.id == snapshot.LegacyId);
             if (record == null)
             {
                 record = new ChestRecord { label = _text.ChestPrefix + (_records.Count + 1) };

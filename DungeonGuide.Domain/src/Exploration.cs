@@ -21,16 +21,16 @@ namespace DungeonGuide
         /// </summary>
         internal int FloorRevision(int floor)
         {
-            int region;
-            return (_floorRevisions.TryGetValue(floor, out region) ? region : 0)
-                + (_floorRevisions.TryGetValue(-1, out region) ? region : 0);
+            int revisions;
+            return (_floorRevisions.TryGetValue(floor, out revisions) ? revisions : 0)
+                + (_floorRevisions.TryGetValue(-1, out revisions) ? revisions : 0);
         }
 
         private void Changed(string key, int floor)
         {
             Changes.Add((key, floor, Stopwatch.GetTimestamp()));
-            int region;
-            _floorRevisions[floor] = (_floorRevisions.TryGetValue(floor, out region) ? region : 0) + 1;
+            int revisions;
+            _floorRevisions[floor] = (_floorRevisions.TryGetValue(floor, out revisions) ? revisions : 0) + 1;
             Revision++;
         }
 

@@ -21,10 +21,10 @@ namespace DungeonGuide
             var requiredCells = Math.Max(6, (int)Math.Ceiling(16f / (spacing * spacing)));
             var surfaces = FloorSurfaceCollector.Collect(
                 graph, spacing, requiredCells, _landingDetector, cancellationToken);
-            var ordinals = FloorLevelSelector.Select(graph, surfaces, requiredCells, cancellationToken);
+            var heights = FloorLevelSelector.Select(graph, surfaces, requiredCells, cancellationToken);
 
             var layout = new FloorLayout();
-            layout.Levels.AddRange(ordinals);
+            layout.Levels.AddRange(heights);
             // Levels must be filled first, because each node takes the index of its nearest level.
             // Landing registration then reads those indices.
             AssignNodeFloors(graph, layout, cancellationToken);
@@ -43,12 +43,12 @@ namespace DungeonGuide
         }
 
         private static void RegisterLandings(
-            NavGraph graph, FloorLayout layout, List<(float Ordinal, int Size, List<int> Nodes)> surfaces, CancellationToken cancellationToken)
+            NavGraph graph, FloorLayout layout, List<(float Height, int Area, List<int> Landings)> surfaces, CancellationToken cancellationToken)
         {
             foreach (var surface in surfaces)
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                foreach (var index in surface.Nodes)
+                foreach (var index in surface.Landings)
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     var node = graph.Nodes[index];

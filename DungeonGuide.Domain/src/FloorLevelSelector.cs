@@ -17,7 +17,7 @@ namespace DungeonGuide {
         cancellationToken.ThrowIfCancellationRequested();
         // Larger bins are accepted first, so a smaller bin within 2 units of an accepted height is
         // dropped.
-        if (area >= minimum && heights.All(h => (float)Math.Abs(h - height) > floorDistinctionTolerance)) {
+        if (area >= minimum && heights.All(h => Math.Abs(h - height) > floorDistinctionTolerance)) {
           heights.Add(height);
         }
       }

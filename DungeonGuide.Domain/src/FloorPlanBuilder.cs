@@ -96,7 +96,7 @@ namespace DungeonGuide {
     /// axis-aligned. With spacing 1, (1,0) bridges; (0.7,0.7) sums 1.4 and does not.
     /// </summary>
     private static bool CanBridge(NavNode node, NavNode other, NavEdge edge, float spacing) {
-      float dx=(float)Math.Abs(other.Position.x-node.Position.x), dz=(float)Math.Abs(other.Position.z-node.Position.z);
+      float dx=Math.Abs(other.Position.x-node.Position.x), dz=Math.Abs(other.Position.z-node.Position.z);
       return other.Floor==node.Floor && edge.Verified && edge.Kind==PassageKind.FloorTraversal &&
              dx+dz<=spacing*floorPlanDiagonalLimit && dx+dz>=spacing*floorPlanMinimumSpan &&
              Math.Min(dx,dz)<=spacing*floorPlanMaximumOffset;

@@ -21,11 +21,11 @@ namespace DungeonGuide
                 string signature = GeometryCacheFormat.ReadText(reader);
                 int version = reader.ReadInt32();
                 // A wrong signature or a version below 1 means the file is not this format at all.
-                if (signature != "ValheimDungeonGeometry" || version < 1)
+                if (signature != "ValheimDungeonGeometry" || version < GeometryCacheFormat.Version)
                     throw new InvalidDataException("Unsupported dungeon geometry cache format.");
                 // A newer version gets a different exception type, so the caller can keep the file
                 // instead of treating it as corrupt.
-                if (version > 1)
+                if (version > GeometryCacheFormat.Version)
                     throw new NotSupportedException("The geometry cache requires a newer plugin; preserve the file.");
                 // The key ties the file to one dungeon. A cache for another dungeon is rejected
                 // even if it is well formed.
@@ -34,7 +34,7 @@ namespace DungeonGuide
                 CachedGeometry geometry = ReadHeader(reader);
                 // The node count comes before the layout because landing and edge indices are
                 // checked against it.
-                int nodes = GeometryCacheFormat.Count(reader.ReadInt32(), 250000);
+                int nodes = GeometryCacheFormat.Count(reader.ReadInt32(), GeometryCacheFormat.MaxNodes);
                 ReadLayout(reader, geometry.Layout, nodes);
                 ReadGraph(reader, geometry, nodes, cancellation);
                 // Every byte must be used up. Extra data means the counts and the content
@@ -51,7 +51,7 @@ namespace DungeonGuide
             // Spacing is bounded before use because later steps divide positions by it.
             if (spacing < 0.75f || spacing > 3f)
                 throw new InvalidDataException("Unsupported cached scan spacing.");
-            var geometry = new CachedGeometry(null, null)
+            var geometry = new CachedGeometry()
             {
                 Spacing = spacing,
                 Complete = reader.ReadBoolean(),
@@ -65,7 +65,7 @@ namespace DungeonGuide
 
         private static void ReadLayout(BinaryReader reader, FloorLayout layout, int nodes)
         {
-            int levels = GeometryCacheFormat.Count(reader.ReadInt32(), 4096);
+            int levels = GeometryCacheFormat.Count(reader.ReadInt32(), GeometryCacheFormat.MaxFloors);
             // Zero levels are allowed only when there are no nodes, since every node needs a floor
             // index.
             if (levels == 0 && nodes > 0)
@@ -109,7 +109,7 @@ namespace DungeonGuide
                 };
                 // The limit is the remaining allowance, so the 4,000,000 cap applies to edges
                 // across all nodes, not per node.
-                int fan = GeometryCacheFormat.Count(reader.ReadInt32(), 4000000 - edges);
+                int fan = GeometryCacheFormat.Count(reader.ReadInt32(), GeometryCacheFormat.MaxEdges - edges);
                 edges += fan;
                 ReadEdges(reader, node, i, fan, count, cancellation);
                 geometry.Graph.Nodes.Add(node);

@@ -72,7 +72,7 @@ namespace DungeonGuide
         private void WriteHeader(string key, CachedGeometry geometry)
         {
             GeometryCacheFormat.WriteText(_writer, "ValheimDungeonGeometry");
-            _writer.Write(1);
+            _writer.Write(GeometryCacheFormat.Version);
             GeometryCacheFormat.WriteText(_writer, key);
             _writer.Write(geometry.Spacing);
             _writer.Write(geometry.Complete);
@@ -82,8 +82,8 @@ namespace DungeonGuide
                 GeometryCacheFormat.WritePoint(_writer, geometry.Entrance.Value);
             // The node and level counts go right after the header, matching the order in which the
             // reader expects them.
-            _writer.Write(GeometryCacheFormat.Count(geometry.Graph.Nodes.Count, 250000));
-            _writer.Write(GeometryCacheFormat.Count(geometry.Layout.Levels.Count, 4096));
+            _writer.Write(GeometryCacheFormat.Count(geometry.Graph.Nodes.Count, GeometryCacheFormat.MaxNodes));
+            _writer.Write(GeometryCacheFormat.Count(geometry.Layout.Levels.Count, GeometryCacheFormat.MaxFloors));
         }
 
         private IEnumerable<byte> WriteNode(NavNode node)
@@ -97,7 +97,7 @@ namespace DungeonGuide
                 .Select(edge => new NavEdge(edge.To, edge.Kind, edge.Verified, edge.Obstacle))
                 .ToArray();
             // This is the same 4,000,000 total-edge cap that the reader enforces.
-            _edges = GeometryCacheFormat.Count(_edges + edges.Length, 4000000);
+            _edges = GeometryCacheFormat.Count(_edges + edges.Length, GeometryCacheFormat.MaxEdges);
             _writer.Write(edges.Length);
             yield return 0;
             foreach (NavEdge edge in edges)

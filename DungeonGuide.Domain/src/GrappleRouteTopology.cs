@@ -50,7 +50,7 @@ namespace DungeonGuide
             if (!HasLandings) yield break;
             foreach (object step in Traverse(goals, _towardGoal,
                                              node => reverse.TryGetValue(node, out List<int> parents)
-                                                         ? (IEnumerable<int>)parents : Array.Empty<int>(), work))
+                                                         ? parents : Array.Empty<int>(), work))
                 yield return step;
         }
 

@@ -81,7 +81,7 @@ namespace DungeonGuide
             // Only changes appended since the last call are processed.
             while (_cursor < exploration.Changes.Count)
             {
-                string key = exploration.Changes[_cursor++].Item1;
+                string key = exploration.Changes[_cursor++].Key;
                 if (_tiles.TryGetValue(key, out HashSet<int> tiles))
                     foreach (int tile in tiles) Queue(tile);
             }
@@ -113,21 +113,21 @@ namespace DungeonGuide
         private IEnumerable<byte> MeasureInterior(FogTileRegion region, Exploration exploration,
                                                   byte[] distance)
         {
-            for (int worldY = 0; worldY < region.Rows; worldY++)
+            for (int y = 0; y < region.Rows; y++)
             {
                 yield return 0;
-                for (int worldX = 0; worldX < region.Stride; worldX++)
-                    MeasurePixel(region, exploration, distance, worldX, worldY);
+                for (int x = 0; x < region.Stride; x++)
+                    MeasurePixel(region, exploration, distance, x, y);
             }
         }
         private void MeasurePixel(FogTileRegion region, Exploration exploration,
                                   byte[] distance, int x, int y)
         {
-            int raster_x = region.WorldX(x);
-            int raster_y = region.WorldY(y);
-            if (raster_x < 0 || raster_y < 0 || raster_x >= _raster.Size ||
-                raster_y >= _raster.Size) return;
-            int owner = _raster.Owners[raster_y * _raster.Size + raster_x] - 1;
+            int rasterX = region.WorldX(x);
+            int rasterY = region.WorldY(y);
+            if (rasterX < 0 || rasterY < 0 || rasterX >= _raster.Size ||
+                rasterY >= _raster.Size) return;
+            int owner = _raster.Owners[rasterY * _raster.Size + rasterX] - 1;
             // Pixels outside the raster, with no owner, or not explored keep distance 0, meaning
             // fog.
             if (owner < 0 || !exploration.Has(_raster.Graph.Nodes[owner])) return;
@@ -139,14 +139,14 @@ namespace DungeonGuide
         }
         private IEnumerable<byte> ApplyOpacity(FogTileRegion region, byte[] distance)
         {
-            for (int worldY = region.Rows - 1; worldY >= 0; worldY--)
+            for (int y = region.Rows - 1; y >= 0; y--)
             {
                 yield return 0;
-                for (int worldX = region.Stride - 1; worldX >= 0; worldX--)
+                for (int x = region.Stride - 1; x >= 0; x--)
                 {
-                    RefineDistance(region, distance, worldX, worldY);
-                    PublishOpacity(region, distance[worldY * region.Stride + worldX],
-                                   worldX, worldY);
+                    RefineDistance(region, distance, x, y);
+                    PublishOpacity(region, distance[y * region.Stride + x],
+                                   x, y);
                 }
             }
         }

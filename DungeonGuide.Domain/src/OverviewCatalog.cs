@@ -27,17 +27,16 @@ namespace DungeonGuide {
         /// exploration change, which only grows bounds again.
         /// </summary>
         public System.Collections.Generic.IEnumerable<byte> Build(NavGraph graph, Exploration exploration, bool revealAll) {
-            var destination = _entries;
             _entries.Clear(); _nodes.Clear(); _cursor = 0;
             foreach (var node in graph.Nodes) {
                 yield return 0;
                 _nodes[node.Key] = node;
                 // Nodes with a negative floor never appear. revealAll ignores exploration.
                 if (node.Floor < 0 || !(revealAll || exploration.Has(node))) continue;
-                Include(destination, node);
+                Include(_entries, node);
             }
             // Floors are listed with the highest floor number first.
-            Floors = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderByDescending(destination.Values, floor => floor.Floor));
+            Floors = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderByDescending(_entries.Values, floor => floor.Floor));
         }
 
         public System.Collections.Generic.IEnumerable<byte> Update(Exploration exploration) {
@@ -46,7 +45,7 @@ namespace DungeonGuide {
             int end = exploration.Changes.Count;
             while (_cursor < end) {
                 yield return 0;
-                string key = exploration.Changes[_cursor++].Item1;
+                string key = exploration.Changes[_cursor++].Key;
                 // Keys not seen by the last Build are skipped.
                 if (!_nodes.TryGetValue(key, out var node) || node.Floor < 0 || !exploration.Has(node)) continue;
                 Include(_entries, node);

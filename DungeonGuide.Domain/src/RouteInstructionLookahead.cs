@@ -10,7 +10,7 @@ namespace DungeonGuide {
         /// (-1, 0). On the last node, index is start.
         /// </summary>
         public static (int Index, float Distance) Measure(NavGraph graph, IReadOnlyList<int> route, int start,
-            Point player, System.Func<int, int, bool> special = null) {
+            Point player, Func<int, int, bool> special = null) {
             if (route.Count == 0) return (-1, 0);
             int index = Math.Min(start + 1, route.Count - 1);
             float distance = Point.Distance(player, graph.Nodes[route[index]].Position);
@@ -26,7 +26,7 @@ namespace DungeonGuide {
         /// stays on start's floor, neither is special and the heading matches. Each segment is
         /// compared with the first one, so a slow curve ends the run.
         /// </summary>
-        static bool Continues(NavGraph graph, IReadOnlyList<int> route, int start, int end, System.Func<int, int, bool> special) {
+        static bool Continues(NavGraph graph, IReadOnlyList<int> route, int start, int end, Func<int, int, bool> special) {
             var before = graph.Nodes[route[start]];
             var current = graph.Nodes[route[end]];
             var first = before.Edges.FirstOrDefault(edge => edge.To == route[start + 1]);

@@ -12,7 +12,7 @@ namespace DungeonGuide {
         /// are not picked up. _graph is set only after a full pass, so a cancelled or abandoned
         /// pass runs again next time. Each direction of a door or breakable is listed separately.
         /// </summary>
-        public System.Collections.Generic.IEnumerable<byte> Build(NavGraph graph, System.Threading.CancellationToken cancellation = default) {
+        public IEnumerable<byte> Build(NavGraph graph, System.Threading.CancellationToken cancellation = default) {
             if (ReferenceEquals(_graph, graph)) yield break;
             Passages.Clear(); BreakablePrefabs.Clear();
             for (int source = 0; source < graph.Nodes.Count; source++) {

@@ -5,11 +5,11 @@ using Xunit;
 namespace DungeonGuide.Tests;
 
 // Chests, grapple, doors and destruction, equipment and the map guards, each run from the start command.
-public class Jobs10Tests
+public class ChestAndPassageTests
 {
     // The host plays frames far faster than real time, and the test runner holds pool threads: enough pool threads let the
     // plugin's background work (geometry restore, floor analysis) keep up.
-    public Jobs10Tests() => System.Threading.ThreadPool.SetMinThreads(8, 8);
+    public ChestAndPassageTests() => System.Threading.ThreadPool.SetMinThreads(8, 8);
 
     // Two halves of a hall split by a wall at x 10 with a locked door and a pile of rocks; the entrance is in the far half.
     private const string Vault = """
