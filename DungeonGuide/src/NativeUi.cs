@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -310,7 +311,7 @@ namespace DungeonGuide
         }
     }
 
-    // Owns the overlay canvas and reconciles session state and rendered textures with UnityEngine.UI.
+    // Owns the overlay canvas and reconciles session state and rendered textures with 
     internal sealed class OverlayPresenter : System.IDisposable
     {
         private readonly GuideText _text;
@@ -321,7 +322,7 @@ namespace DungeonGuide
         private TMP_Text _footer;
         private RawImage _floor;
         private RawImage _markers;
-        private global::Minimap _boundMap;
+        private Minimap _boundMap;
         private bool _czech;
 
         public OverlayPresenter(
@@ -339,7 +340,7 @@ namespace DungeonGuide
             // The frame is rebuilt when it was destroyed, when the minimap instance changes, or
             // when _czech no longer matches, because label texts such as the legend are fixed when
             // they are created.
-            if (_root && _boundMap == global::Minimap.instance &&
+            if (_root && _boundMap == Minimap.instance &&
                 _czech == _text.IsCzech)
             {
                 return;
@@ -347,7 +348,7 @@ namespace DungeonGuide
             // Disposing clears _boundMap, so a later Bind can never skip the rebuild.
             Dispose();
             GameUiStyle style = GameUiStyle.Read();
-            _boundMap = global::Minimap.instance;
+            _boundMap = Minimap.instance;
             _czech = _text.IsCzech;
             CreateFrame(style);
             CreateMapLayers();
@@ -379,7 +380,7 @@ namespace DungeonGuide
         public void Tick(DungeonSession session, MapViewState state)
         {
             if (!state.Overlay || session == null || !state.Dungeon ||
-                global::Minimap.IsOpen() || !global::Minimap.instance)
+                Minimap.IsOpen() || !Minimap.instance)
             {
                 // The overlay is only hidden here, not destroyed, so it can reappear without being
                 // rebuilt.
@@ -474,14 +475,14 @@ namespace DungeonGuide
             _caption.rectTransform.anchorMin = new Vector2(0f, 1f);
             _caption.rectTransform.anchorMax = Vector2.one;
             _caption.rectTransform.pivot = new Vector2(0.5f, 1f);
-            _caption.rectTransform.anchoredPosition = new Vector2(0f, -4f);
-            _caption.rectTransform.sizeDelta = new Vector2(-12f, 26f);
+            _caption.rectTransform.anchoredPosition = new Vector2(0f, -OverviewStyle.CaptionInset);
+            _caption.rectTransform.sizeDelta = new Vector2(-12f, OverviewStyle.CaptionHeight);
 
             RectTransform image = NativeUi.Rect("FloorThumbnail", _root);
             image.anchorMin = Vector2.zero;
             image.anchorMax = Vector2.one;
-            image.offsetMin = new Vector2(8f, 8f);
-            image.offsetMax = new Vector2(-8f, -34f);
+            image.offsetMin = new Vector2(OverviewStyle.CardInset, OverviewStyle.CardInset);
+            image.offsetMax = new Vector2(-OverviewStyle.CardInset, -34f);
             _image = image.gameObject.AddComponent<RawImage>();
             // The thumbnail does not block raycasts, so clicks on it reach the button.
             _image.raycastTarget = false;
@@ -528,14 +529,14 @@ namespace DungeonGuide
     internal sealed class OverviewGridView : System.IDisposable
     {
         private readonly RectTransform _root;
-        private readonly UnityEngine.UI.GridLayoutGroup _grid;
+        private readonly GridLayoutGroup _grid;
         private readonly TMP_Text _hint;
         private readonly GuideText _text;
         private readonly FloorNumbering _numbering;
         private readonly GameUiStyle _style;
         private readonly System.Action<int> _select;
-        private readonly System.Collections.Generic.Dictionary<int, OverviewFloorCard> _cards =
-            new System.Collections.Generic.Dictionary<int, OverviewFloorCard>();
+        private readonly Dictionary<int, OverviewFloorCard> _cards =
+            new Dictionary<int, OverviewFloorCard>();
         private int _revision = -1;
 
         public OverviewGridView(
@@ -556,7 +557,7 @@ namespace DungeonGuide
             _hint = NativeUi.Label(_root, style, text.OverviewHint, new Vector2(12f, -8f), Vector2.zero, 17);
             _hint.rectTransform.anchorMax = Vector2.one;
             _hint.rectTransform.anchorMin = new Vector2(0f, 1f);
-            _hint.rectTransform.sizeDelta = new Vector2(-24f, 28f);
+            _hint.rectTransform.sizeDelta = new Vector2(-24f, OverviewStyle.HintHeight);
             _grid = CreateScrollGrid(_root);
             _root.gameObject.SetActive(false);
         }
@@ -571,9 +572,9 @@ namespace DungeonGuide
             DungeonOverviewRenderer renderer,
             float toolbarHeight)
         {
-            _root.offsetMin = new Vector2(20f, 20f);
+            _root.offsetMin = new Vector2(OverviewStyle.OuterMargin, OverviewStyle.OuterMargin);
             // This leaves room for the toolbar plus a 24 px gap above the board.
-            _root.offsetMax = new Vector2(-20f, -toolbarHeight - 24f);
+            _root.offsetMax = new Vector2(-OverviewStyle.OuterMargin, -toolbarHeight - OverviewStyle.ToolbarGap);
             LayoutGrid();
             ReconcileCards(renderer);
             AddNextCard(renderer);
@@ -598,19 +599,19 @@ namespace DungeonGuide
             }
         }
 
-        private static UnityEngine.UI.GridLayoutGroup CreateScrollGrid(RectTransform parent)
+        private static GridLayoutGroup CreateScrollGrid(RectTransform parent)
         {
             RectTransform viewport = NativeUi.Rect("Viewport", parent);
             viewport.anchorMin = Vector2.zero;
             viewport.anchorMax = Vector2.one;
             viewport.offsetMin = new Vector2(12f, 12f);
-            viewport.offsetMax = new Vector2(-12f, -44f);
-            viewport.gameObject.AddComponent<UnityEngine.UI.RectMask2D>();
-            UnityEngine.UI.ScrollRect scroll = viewport.gameObject.AddComponent<UnityEngine.UI.ScrollRect>();
+            viewport.offsetMax = new Vector2(-12f, -OverviewStyle.GridTop);
+            viewport.gameObject.AddComponent<RectMask2D>();
+            ScrollRect scroll = viewport.gameObject.AddComponent<ScrollRect>();
             scroll.viewport = viewport;
             scroll.horizontal = false;
-            scroll.scrollSensitivity = 40f;
-            scroll.movementType = UnityEngine.UI.ScrollRect.MovementType.Clamped;
+            scroll.scrollSensitivity = OverviewStyle.ScrollSpeed;
+            scroll.movementType = ScrollRect.MovementType.Clamped;
             // The image gives the viewport a background and a raycast surface, so wheel scrolling
             // also works over the gaps between cards.
             viewport.gameObject.AddComponent<Image>().color = MapPalette.MapBackground;
@@ -621,14 +622,14 @@ namespace DungeonGuide
             content.pivot = new Vector2(0.5f, 1f);
             content.sizeDelta = Vector2.zero;
             scroll.content = content;
-            UnityEngine.UI.GridLayoutGroup grid =
-                content.gameObject.AddComponent<UnityEngine.UI.GridLayoutGroup>();
-            grid.constraint = UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount;
-            grid.spacing = new Vector2(12f, 12f);
+            GridLayoutGroup grid =
+                content.gameObject.AddComponent<GridLayoutGroup>();
+            grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+            grid.spacing = new Vector2(OverviewStyle.Gap, OverviewStyle.Gap);
             // The content grows with its rows, so its height exceeds the viewport and the
             // ScrollRect has something to scroll.
-            content.gameObject.AddComponent<UnityEngine.UI.ContentSizeFitter>().verticalFit =
-                UnityEngine.UI.ContentSizeFitter.FitMode.PreferredSize;
+            content.gameObject.AddComponent<ContentSizeFitter>().verticalFit =
+                ContentSizeFitter.FitMode.PreferredSize;
             return grid;
         }
 
@@ -641,13 +642,13 @@ namespace DungeonGuide
             // Each column needs 200 px of cell plus 12 px of spacing, and the extra 12 covers the
             // last column, which has no trailing gap. For example, a width of 636 gives floor(648
             // / 212) = 3 columns, and the line below then makes each cell (636 - 24) / 3 = 204 px.
-            int columns = Mathf.Max(1, Mathf.FloorToInt((width + 12f) / 212f));
-            float cell = Mathf.Max(1f, (width - (columns - 1) * 12f) / columns);
+            int columns = Mathf.Max(1, Mathf.FloorToInt((width + OverviewStyle.Gap) / (OverviewStyle.MinimumCardWidth + OverviewStyle.Gap)));
+            float cell = Mathf.Max(1f, (width - (columns - 1) * OverviewStyle.Gap) / columns);
             _grid.constraintCount = columns;
             // The 26 px added to the height holds the caption. With the card's insets of 8 at the
             // bottom and 34 at the top, the thumbnail comes out square at (cell - 16) on each
             // side.
-            _grid.cellSize = new Vector2(cell, cell + 26f);
+            _grid.cellSize = new Vector2(cell, cell + OverviewStyle.CaptionHeight);
         }
 
         private void ReconcileCards(DungeonOverviewRenderer renderer)
@@ -659,14 +660,14 @@ namespace DungeonGuide
                 return;
             }
             _revision = renderer.Revision;
-            RemoveObsoleteCards(new System.Collections.Generic.HashSet<int>(renderer.AllFloors
+            RemoveObsoleteCards(new HashSet<int>(renderer.AllFloors
                 .Select(floor => floor.Floor)));
-            SetCardVisibility(new System.Collections.Generic.HashSet<int>(renderer.Floors
+            SetCardVisibility(new HashSet<int>(renderer.Floors
                 .Select(floor => floor.Floor)));
         }
 
         private void RemoveObsoleteCards(
-            System.Collections.Generic.HashSet<int> available)
+            HashSet<int> available)
         {
             // ToArray copies the keys first, because removing entries from the dictionary while
             // enumerating its keys would throw.
@@ -677,9 +678,9 @@ namespace DungeonGuide
             }
         }
 
-        private void SetCardVisibility(System.Collections.Generic.HashSet<int> visible)
+        private void SetCardVisibility(HashSet<int> visible)
         {
-            foreach (System.Collections.Generic.KeyValuePair<int, OverviewFloorCard> pair in _cards)
+            foreach (KeyValuePair<int, OverviewFloorCard> pair in _cards)
             {
                 pair.Value.SetVisible(visible.Contains(pair.Key));
             }
@@ -699,7 +700,7 @@ namespace DungeonGuide
         }
 
         private bool TryAddCard(
-            System.Collections.Generic.IReadOnlyList<OverviewFloor> floors,
+            IReadOnlyList<OverviewFloor> floors,
             bool visible)
         {
             foreach (OverviewFloor floor in floors)

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace DungeonGuide;
 
 /// <summary>
@@ -6,9 +8,6 @@ namespace DungeonGuide;
 /// 
 /// NOT RESPONSIBLE FOR: inventory mechanics, scanning, removal, remapping, or rendering details.
 /// </summary>
-
-using System.Collections.Generic;
-
 internal sealed class PassageEquipmentWatch
 {
   private readonly Dictionary<ItemDrop.ItemData, (int quality, int level,

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using UnityEngine;
+
 namespace DungeonGuide;
 
 /// <summary>
@@ -8,10 +11,6 @@ namespace DungeonGuide;
 /// NOT RESPONSIBLE FOR: scanning/iteration lifecycle, jump candidates, or
 /// rendering.
 /// </summary>
-
-using System.Collections.Generic;
-using UnityEngine;
-
 internal sealed class PassageEvaluator
 {
   private readonly List<Collider> _blockers = new(32);
@@ -115,10 +114,10 @@ internal sealed class PassageEvaluator
   private void ConnectBreakable(NavGraph graph, int from, int to, Vector3 start,
                                 Vector3 end)
   {
-    if (!_breakables.Matches(_blockers, out var ownerKey, out bool can))
+    if (!_breakables.Matches(_blockers, out var ownerKey, out bool canBreak))
       return;
     if (!_physics.Supported((start + end) * 0.5f))
       return;
-    graph.Connect(from, to, PassageKind.Breakable, can, true, ownerKey);
+    graph.Connect(from, to, PassageKind.Breakable, canBreak, true, ownerKey);
   }
 }

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using UnityEngine;
+
 namespace DungeonGuide;
 
 /// <summary>
@@ -7,10 +10,6 @@ namespace DungeonGuide;
 /// NOT RESPONSIBLE FOR: passability-override authoring, persistence, or
 /// rendering.
 /// </summary>
-
-using System.Collections.Generic;
-using UnityEngine;
-
 internal sealed class RestoredPassageValidation
 {
   private readonly List<Collider> _blockers = [];
@@ -89,8 +88,8 @@ internal sealed class RestoredPassageValidation
     // A destroyed obstacle leaves at the end of its frame, so the checks start a frame later.
     yield return null;
     foreach (var _ in _scan.SpecialPassages.Build(_scan.Graph))
-      foreach (var __ in Reserve())
-        yield return __;
+      foreach (var step in Reserve())
+        yield return step;
     foreach (var (from, edge) in _scan.SpecialPassages.Passages)
     {
       // Cleared before checking, so a passage without support or with an incomplete sweep stays
@@ -106,8 +105,8 @@ internal sealed class RestoredPassageValidation
   {
     var start = UnityPoints.V(from);
     var end = UnityPoints.V(to);
-    foreach (var __ in Reserve())
-      yield return __;
+    foreach (var step in Reserve())
+      yield return step;
     if (!_physics.Supported((start + end) * 0.5f)) yield break;
     bool complete = false;
     foreach (var blocker in ReadBlockers(start, end, result =>
@@ -121,16 +120,16 @@ internal sealed class RestoredPassageValidation
                                            System.Action<bool> complete)
   {
     _blockers.Clear();
-    foreach (var __ in Reserve())
-      yield return __;
+    foreach (var step in Reserve())
+      yield return step;
     if (!_physics.AddBlockers(start + Vector3.up * 0.6f, end + Vector3.up * 0.6f,
                               0.18f, _blockers))
     {
       complete(false);
       yield break;
     }
-    foreach (var _ in Reserve())
-      yield return _;
+    foreach (var step in Reserve())
+      yield return step;
     complete(_physics.AddBlockers(start + Vector3.up * 1.25f,
                                   end + Vector3.up * 1.25f, 0.18f, _blockers));
   }
@@ -141,7 +140,7 @@ internal sealed class RestoredPassageValidation
     if (_blockers.Count == 0) return true;
     if (kind == PassageKind.Door)
       return _doors.Matches(_blockers, out var door) && _doors.CanOpen(door);
-    return _breakables.Matches(_blockers, out _, out bool can) && can;
+    return _breakables.Matches(_blockers, out _, out bool canBreak) && canBreak;
   }
 
   /// <summary>

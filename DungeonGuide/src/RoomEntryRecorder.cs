@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace DungeonGuide;
 
 /// <summary>
@@ -6,15 +8,11 @@ namespace DungeonGuide;
 /// 
 /// NOT RESPONSIBLE FOR: layer/coverage recording (RoomVisitRecorder).
 /// </summary>
-
-using UnityEngine;
-
 internal static class RoomEntryRecorder
 {
   public static void Track(DungeonSession session, Vector3 player)
   {
-    var rooms = session.Area.RoomVolumes;
-    foreach (var room in rooms)
+    foreach (var room in session.Area.RoomVolumes)
     {
       if (!room.Contains(player)) continue;
       var local = room.Local(player);

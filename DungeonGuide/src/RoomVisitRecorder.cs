@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
 namespace DungeonGuide;
 
 /// <summary>
@@ -6,12 +11,6 @@ namespace DungeonGuide;
 /// 
 /// NOT RESPONSIBLE FOR: passage verification or rendering.
 /// </summary>
-
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using UnityEngine;
-
 internal sealed class RoomVisitRecorder
 {
   private readonly Dictionary<(string room, int layer), List<NavNode>> _layers =
@@ -80,8 +79,8 @@ internal sealed class RoomVisitRecorder
 
   private IEnumerable<byte> InitializeCoverage(DungeonSession session)
   {
-    foreach (var _ in BuildIndex(session)) yield return _;
-    foreach (var _ in RestoreKnownCoverage(session)) yield return _;
+    foreach (var step in BuildIndex(session)) yield return step;
+    foreach (var step in RestoreKnownCoverage(session)) yield return step;
   }
 
   private IEnumerable<byte> BuildIndex(DungeonSession session)
@@ -94,8 +93,8 @@ internal sealed class RoomVisitRecorder
       // Yielding before each node makes every indexed node cost one budget unit.
       yield return 0;
       _nodes[node.Key] = node;
-      foreach (var _ in IndexRoomLayers(session.Area, node))
-        yield return _;
+      foreach (var step in IndexRoomLayers(session.Area, node))
+        yield return step;
     }
   }
 
@@ -137,7 +136,7 @@ internal sealed class RoomVisitRecorder
   private IEnumerable<byte> AddCoverage(DungeonSession session)
   {
     // New walked nodes drain independently of visits and indexing.
-    foreach (var _ in CopyExplorationAdditions(session)) yield return _;
+    foreach (var step in CopyExplorationAdditions(session)) yield return step;
     // The count is read once. Visits added later are picked up by a later pass because _visits
     // persists.
     int count = session.Data.visitedRooms.Count;

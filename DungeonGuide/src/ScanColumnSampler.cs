@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
 namespace DungeonGuide;
 
 /// <summary>
@@ -6,11 +10,6 @@ namespace DungeonGuide;
 /// 
 /// NOT RESPONSIBLE FOR: pairing or linking samples into passages.
 /// </summary>
-
-using System.Collections.Generic;
-using System.Linq;
-using UnityEngine;
-
 internal sealed class ScanColumnSampler
 {
   private readonly GeometryPhysics _physics;

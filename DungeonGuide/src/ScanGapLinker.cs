@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using UnityEngine;
+
 namespace DungeonGuide;
 
 /// <summary>
@@ -6,10 +9,6 @@ namespace DungeonGuide;
 /// 
 /// NOT RESPONSIBLE FOR: walk-pair enumeration or passage boundary checks.
 /// </summary>
-
-using System.Collections.Generic;
-using UnityEngine;
-
 internal sealed class ScanGapLinker
 {
   private readonly GeometryPhysics _physics;

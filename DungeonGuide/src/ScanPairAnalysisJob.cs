@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
 namespace DungeonGuide;
 
 /// <summary>
@@ -7,12 +12,6 @@ namespace DungeonGuide;
 /// NOT RESPONSIBLE FOR: iteration timing, account for the frame budget, or
 /// any physics raycasting.
 /// </summary>
-
-using System;
-using System.Collections.Generic;
-using System.Threading;
-using System.Threading.Tasks;
-
 internal sealed class ScanPairAnalysisJob : IDisposable
 {
   private readonly CancellationTokenSource _cancellation = new();

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace DungeonGuide;
 
 /// <summary>
@@ -6,9 +8,6 @@ namespace DungeonGuide;
 /// 
 /// NOT RESPONSIBLE FOR: column sampling or jump-candidate geometry.
 /// </summary>
-
-using System.Collections.Generic;
-
 internal sealed class ScanPassageLinker
 {
   private readonly PassageEvaluator _passages;
@@ -31,8 +30,8 @@ internal sealed class ScanPassageLinker
         yield return null;
         work.BeginFrame();
       }
-      foreach (object _ in LinkWalks(result, column, work)) yield return _;
-      foreach (object _ in _gaps.LinkColumn(result, column, work)) yield return _;
+      foreach (object step in LinkWalks(result, column, work)) yield return step;
+      foreach (object step in _gaps.LinkColumn(result, column, work)) yield return step;
     }
   }
 

@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace DungeonGuide;
 
 /// <summary>
@@ -8,9 +10,6 @@ namespace DungeonGuide;
 /// NOT RESPONSIBLE FOR: deciding which area a location belongs to, or the
 /// finished (persisted) scan area.
 /// </summary>
-
-using UnityEngine;
-
 internal static class ScanPreviewArea
 {
   public static DungeonArea Create(DungeonSession session)

@@ -166,7 +166,6 @@ internal sealed class SessionScanController
 
     private IEnumerator AnalyzeFloors(DungeonSession session, ScanResult result, Action<FloorLayout> completed)
     {
-        FloorDetector detector = _floors;
         // These values are fixed before the job starts, so the analysis works from this moment's
         // key, spacing and entrance.
         string expectedKey = session.GeometryCacheKey;
@@ -174,7 +173,7 @@ internal sealed class SessionScanController
         bool expectedIncomplete = result.Truncated;
         Point? expectedEntrance = session.Area.ObservedEntrance ? session.Area.Entrance : null;
         GeometryCachePreparation preparation = new(expectedKey, expectedSpacing, expectedIncomplete, expectedEntrance);
-        using FloorAnalysisJob analysis = new(token => preparation.Analyze(detector, result.Graph, token));
+        using FloorAnalysisJob analysis = new(token => preparation.Analyze(_floors, result.Graph, token));
         _floorAnalysis = analysis;
         try
         {
