@@ -9,7 +9,7 @@ public partial class Door : MonoBehaviour
 
     private ZNetView View => GetComponent<ZNetView>();
 
-    /// <summary>Stores the state; the leaf swings after it (Door.jobs10.cs).</summary>
+    /// <summary>Stores the state; the leaf swings after it (Door.Leaf.cs).</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SetState(int state)
     {
