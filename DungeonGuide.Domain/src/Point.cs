@@ -13,6 +13,6 @@ namespace DungeonGuide {
         /// Quantises x and z to 0.05 and y to 0.5, so nearby points share a key: (1.02, 0.3, 0)
         /// gives "20_1_0". Math.Round rounds halves to even.
         /// </summary>
-        public static string Key(Point p) => $"{(int)System.Math.Round(p.x*20)}_{(int)System.Math.Round(p.y*2)}_{(int)System.Math.Round(p.z*20)}";
+        public static string Key(Point p) => $"{(int)Math.Round(p.x*20)}_{(int)Math.Round(p.y*2)}_{(int)Math.Round(p.z*20)}";
     }
 }
